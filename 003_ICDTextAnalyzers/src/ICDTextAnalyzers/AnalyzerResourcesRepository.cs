@@ -370,6 +370,10 @@ namespace ICDTextAnalyzers
       {
         return ICDAnalyzerPL.GetAnalyzer(name, this);
       }
+      if (_languageCode == "sv")
+      {
+        return ICDAnalyzerSV.GetAnalyzer(name, this);
+      }
 
       throw new Exception("Language: " + _languageCode + " is not supported");
     }

@@ -1,4 +1,3 @@
-using ICDTextAnalyzers.Resources;
 using Lucene.Net.Analysis;
 using Lucene.Net.Analysis.Core;
 using Lucene.Net.Analysis.De;
