@@ -1,6 +1,4 @@
 using DorisRuleEngine.DeathCertificate.Standard;
-using DorisRuleEngine.Language;
-using DorisRuleEngine.TextToCode.Custom;
 using DorisRuleEngine.Utils;
 using EFCore.BulkExtensions;
 using Microsoft.EntityFrameworkCore;
@@ -13,7 +11,6 @@ using CsvHelper;
 using CsvHelper.Configuration;
 using Newtonsoft.Json;
 using DorisConfig;
-using DorisRuleEngine.DeathCertificate.OrderInstruction;
 using MiniExcelLibs;
 
 /// <summary>
@@ -458,11 +455,11 @@ namespace DorisLocalDb
               }
               
               var dbDc = new DeathCertificateEntity(dcFlat);
-              
+              // Numbered from 1 in file order, as the CSV import does, so Process finds them by Id.
+              dbDc.Id = ++_loadedCertificates;
               entities.Add(dbDc);
             }
           }
-          _loadedCertificates++;
           if (LoadedCertificates % 10000 == 0)
           {
             await _context.BulkInsertAsync(entities);
@@ -664,7 +661,7 @@ namespace DorisLocalDb
       fullFileName = GetUnusedFileName(fullFileName);
       using (var writer = new StreamWriter(fullFileName))
       {
-        using (var csv = new CsvWriter(writer, config: csvConfig, leaveOpen: false))
+        using (var csv = new CsvWriter(writer, configuration: csvConfig, leaveOpen: false))
         {
           
           // write header

@@ -1,4 +1,3 @@
-using OCT.Entity;
 
 namespace DorisLocalDb
 {

@@ -6,21 +6,14 @@ using OCT.Base;
 using DorisRuleEngine;
 using OCT.NewIndex;
 using UtilityClasses;
-using OCT.TranslatedDerivatives.SearchModule;
 
 using LanguageResourceNS;
-using OCT.TranslatedDerivatives;
 using OCT.InMemory;
-using OCT.TranslatedDerivatives.SupportModule;
-using OCT.NewIndex.Config;
 
 using DorisRuleEngine.TextToCode;
 using OCT.LinearizationsNS;
-using OCT.NewIndex.FromLocalDevice;
 using System.Diagnostics;
 using System.IO;
-using OCT.TranslatedDerivatives.SearchModule.Extensions;
-using DorisRuleEngine.DeathCertificate.InternalDeathCertificate;
 
 using System.Net.Http;
 using System.Linq.Expressions;
@@ -28,25 +21,6 @@ using MiniExcelLibs;
 using MiniExcelLibs.Csv;
 
 using static OCT.ICD11.ICD11RelatedExtensions;
-
-namespace DorisConfig
-{
-    public interface IDorisConfig
-    {
-
-        DorisEngine TheDorisEngine { get;  }
-
-        ILanguageResource TheLanguageResource { get; }
-
-        event EventHandler OnInitializing;
-        event EventHandler OnInitialized;
-        event EventHandler OnLanguageInitialized;
-
-        bool Initialized { get;  }
-        bool LanguageInitialized { get;  }
-
-    }
-}
 
 namespace DorisDesktop
 {

@@ -15,146 +15,133 @@ namespace DorisLocalDb.Migrations
         /// <inheritdoc />
         protected override void Up(MigrationBuilder migrationBuilder)
         {
-            // This table and every index below are created together in one migration. Entity
-            // Framework records the migration id "20240429141518_v1" in its history table once Up
-            // has run. Renaming that id, or editing this method after a database has been created
-            // from it, makes existing databases and new ones disagree on the schema. Schema
-            // changes belong in a new migration. Each row holds the counts and labels for one
-            // processing run. All of these columns are NOT NULL, so an insert must supply every
-            // count and all four strings (Version, Year, Tag, RuleSetKey). An empty string is
-            // accepted here, but null is not. Boolean HasResults is stored as INTEGER 0 or 1,
-            // since SQLite has no separate boolean type.
             migrationBuilder.CreateTable(
                 name: "DbSummaryInfos",
                 columns: table => new
                 {
                     Id = table.Column<int>(type: "INTEGER", nullable: false)
                         .Annotation("Sqlite:Autoincrement", true),
-                    PreviouslyProcessed = table.Column<int>(type: "INTEGER", nullable: false),
-                    NewInitialProcessedDownloaded = table.Column<int>(type: "INTEGER", nullable: false),
-                    NewDataToProcess = table.Column<int>(type: "INTEGER", nullable: false),
-                    NewResults = table.Column<int>(type: "INTEGER", nullable: false),
-                    HasResults = table.Column<bool>(type: "INTEGER", nullable: false),
-                    Version = table.Column<string>(type: "TEXT", nullable: false),
-                    Year = table.Column<string>(type: "TEXT", nullable: false),
-                    Tag = table.Column<string>(type: "TEXT", nullable: false),
-                    RuleSetKey = table.Column<string>(type: "TEXT", nullable: false)
+                    ICDVersionUsedInProcessing = table.Column<string>(type: "TEXT", nullable: false),
+                    ICDVersionUsedUsedInPreprocessing = table.Column<string>(type: "TEXT", nullable: false),
+                    LanguageUsedInPreprocessing = table.Column<string>(type: "TEXT", nullable: false),
+                    LanguageUsedInProcessing = table.Column<string>(type: "TEXT", nullable: false),
+                    NoOfTextToCodePerformed = table.Column<int>(type: "INTEGER", nullable: false),
+                    NoOfTextToCodePerformedWithGoodMatch = table.Column<int>(type: "INTEGER", nullable: false),
+                    NoOfTextToCodePerformedWithNoMatch = table.Column<int>(type: "INTEGER", nullable: false),
+                    NoOfTextToCodePerformedWithOtherMatch = table.Column<int>(type: "INTEGER", nullable: false),
+                    PreprocessingPerformed = table.Column<bool>(type: "INTEGER", nullable: false)
                 },
                 constraints: table => table.PrimaryKey("PK_DbSummaryInfos", x => x.Id));
 
-            // Rows are keyed by Internal_Id, which SQLite assigns, and not by Id. Id is only a
-            // plain, non-unique column, so the same Id can be stored on several rows. Code that
-            // looks up a certificate by Id must expect zero, one or many matches. With the
-            // AUTOINCREMENT annotation, SQLite never hands out a key again after its row is
-            // deleted, so Internal_Id values only grow and may leave gaps.
             migrationBuilder.CreateTable(
                 name: "DeathCertificates",
                 columns: table => new
                 {
                     Internal_Id = table.Column<int>(type: "INTEGER", nullable: false)
                         .Annotation("Sqlite:Autoincrement", true),
-                    Id = table.Column<int>(type: "INTEGER", nullable: false),
-                    AreThereDifferentFormsOfCauseOfDeath = table.Column<bool>(type: "INTEGER", nullable: false),
-                    Processed = table.Column<bool>(type: "INTEGER", nullable: false),
-                    Reject = table.Column<bool>(type: "INTEGER", nullable: false),
-                    Edited = table.Column<bool>(type: "INTEGER", nullable: false),
-                    FamilyNo = table.Column<string>(type: "TEXT", nullable: true),
-                    Year = table.Column<string>(type: "TEXT", nullable: true),
-                    EstimatedAge = table.Column<string>(type: "TEXT", nullable: true),
-                    AgeAtDeath = table.Column<string>(type: "TEXT", nullable: true),
-                    Substance = table.Column<string>(type: "TEXT", nullable: true),
-                    SubstanceText = table.Column<string>(type: "TEXT", nullable: true),
-                    Datasource = table.Column<string>(type: "TEXT", nullable: true),
+                    AutopsyFindings = table.Column<string>(type: "TEXT", nullable: true),
+                    AutopsyWasRequested = table.Column<string>(type: "TEXT", nullable: true),
                     CauseOfDeathCodeA = table.Column<string>(type: "TEXT", nullable: true),
                     CauseOfDeathCodeB = table.Column<string>(type: "TEXT", nullable: true),
                     CauseOfDeathCodeC = table.Column<string>(type: "TEXT", nullable: true),
                     CauseOfDeathCodeD = table.Column<string>(type: "TEXT", nullable: true),
+                    CauseOfDeathCodeE = table.Column<string>(type: "TEXT", nullable: true),
                     CauseOfDeathCodePart2 = table.Column<string>(type: "TEXT", nullable: true),
                     CauseOfDeathTextA = table.Column<string>(type: "TEXT", nullable: true),
                     CauseOfDeathTextB = table.Column<string>(type: "TEXT", nullable: true),
                     CauseOfDeathTextC = table.Column<string>(type: "TEXT", nullable: true),
                     CauseOfDeathTextD = table.Column<string>(type: "TEXT", nullable: true),
+                    CauseOfDeathTextE = table.Column<string>(type: "TEXT", nullable: true),
                     CauseOfDeathTextPart2 = table.Column<string>(type: "TEXT", nullable: true),
+                    CauseOfDeathURIA = table.Column<string>(type: "TEXT", nullable: true),
+                    CauseOfDeathURIB = table.Column<string>(type: "TEXT", nullable: true),
+                    CauseOfDeathURIC = table.Column<string>(type: "TEXT", nullable: true),
+                    CauseOfDeathURID = table.Column<string>(type: "TEXT", nullable: true),
+                    CauseOfDeathURIE = table.Column<string>(type: "TEXT", nullable: true),
+                    CauseOfDeathURIPart2 = table.Column<string>(type: "TEXT", nullable: true),
+                    CertificateKey = table.Column<string>(type: "TEXT", nullable: true),
+                    ClusterUnderlyingCauseOfDeathComputed = table.Column<string>(type: "TEXT", nullable: true),
+                    ClusterUnderlyingCauseOfDeathComputedURI = table.Column<string>(type: "TEXT", nullable: true),
+                    DateBirth = table.Column<string>(type: "TEXT", nullable: true),
+                    DateDeath = table.Column<string>(type: "TEXT", nullable: true),
+                    Edited = table.Column<bool>(type: "INTEGER", nullable: false),
+                    Errors = table.Column<string>(type: "TEXT", nullable: true),
+                    EstimatedAge = table.Column<string>(type: "TEXT", nullable: true),
+                    ExtraFields = table.Column<string>(type: "TEXT", nullable: true),
+                    FetalOrInfantDeathAgeMother = table.Column<string>(type: "TEXT", nullable: true),
+                    FetalOrInfantDeathBirthWeight = table.Column<string>(type: "TEXT", nullable: true),
+                    FetalOrInfantDeathDeathWithin24h = table.Column<string>(type: "TEXT", nullable: true),
+                    FetalOrInfantDeathMultiplePregnancy = table.Column<string>(type: "TEXT", nullable: true),
+                    FetalOrInfantDeathPerinatalDescription = table.Column<string>(type: "TEXT", nullable: true),
+                    FetalOrInfantDeathPregnancyWeeks = table.Column<string>(type: "TEXT", nullable: true),
+                    FetalOrInfantDeathStillborn = table.Column<string>(type: "TEXT", nullable: true),
+                    ICDMinorVersion = table.Column<string>(type: "TEXT", nullable: true),
+                    ICDVersion = table.Column<string>(type: "TEXT", nullable: true),
+                    Id = table.Column<int>(type: "INTEGER", nullable: false),
+                    IntervalA = table.Column<string>(type: "TEXT", nullable: true),
+                    IntervalB = table.Column<string>(type: "TEXT", nullable: true),
+                    IntervalC = table.Column<string>(type: "TEXT", nullable: true),
+                    IntervalD = table.Column<string>(type: "TEXT", nullable: true),
+                    IntervalE = table.Column<string>(type: "TEXT", nullable: true),
+                    MannerOfDeath = table.Column<string>(type: "TEXT", nullable: true),
+                    MannerOfDeathDateOfExternalCauseOrPoisoning = table.Column<string>(type: "TEXT", nullable: true),
+                    MannerOfDeathDescriptionExternalCause = table.Column<string>(type: "TEXT", nullable: true),
+                    MannerOfDeathPlaceOfOccuranceExternalCause = table.Column<string>(type: "TEXT", nullable: true),
+                    MaternalDeathPregnancyContribute = table.Column<string>(type: "TEXT", nullable: true),
+                    MaternalDeathTimeFromPregnancy = table.Column<string>(type: "TEXT", nullable: true),
+                    MaternalDeathWasPregnant = table.Column<string>(type: "TEXT", nullable: true),
+                    Preprocessed = table.Column<bool>(type: "INTEGER", nullable: false),
+                    Processed = table.Column<bool>(type: "INTEGER", nullable: false),
+                    ProcessedCauseOfDeathAutoCodingMessageA = table.Column<string>(type: "TEXT", nullable: true),
+                    ProcessedCauseOfDeathAutoCodingMessageB = table.Column<string>(type: "TEXT", nullable: true),
+                    ProcessedCauseOfDeathAutoCodingMessageC = table.Column<string>(type: "TEXT", nullable: true),
+                    ProcessedCauseOfDeathAutoCodingMessageD = table.Column<string>(type: "TEXT", nullable: true),
+                    ProcessedCauseOfDeathAutoCodingMessageE = table.Column<string>(type: "TEXT", nullable: true),
+                    ProcessedCauseOfDeathAutoCodingMessagePart2 = table.Column<string>(type: "TEXT", nullable: true),
                     ProcessedCauseOfDeathCodeA = table.Column<string>(type: "TEXT", nullable: true),
-                    ProcessedCauseOfDeathUnderlyingCode = table.Column<string>(type: "TEXT", nullable: true),
                     ProcessedCauseOfDeathCodeB = table.Column<string>(type: "TEXT", nullable: true),
                     ProcessedCauseOfDeathCodeC = table.Column<string>(type: "TEXT", nullable: true),
                     ProcessedCauseOfDeathCodeD = table.Column<string>(type: "TEXT", nullable: true),
+                    ProcessedCauseOfDeathCodeE = table.Column<string>(type: "TEXT", nullable: true),
                     ProcessedCauseOfDeathCodePart2 = table.Column<string>(type: "TEXT", nullable: true),
                     ProcessedCauseOfDeathEntityTitleA = table.Column<string>(type: "TEXT", nullable: true),
                     ProcessedCauseOfDeathEntityTitleB = table.Column<string>(type: "TEXT", nullable: true),
                     ProcessedCauseOfDeathEntityTitleC = table.Column<string>(type: "TEXT", nullable: true),
                     ProcessedCauseOfDeathEntityTitleD = table.Column<string>(type: "TEXT", nullable: true),
+                    ProcessedCauseOfDeathEntityTitleE = table.Column<string>(type: "TEXT", nullable: true),
                     ProcessedCauseOfDeathEntityTitlePart2 = table.Column<string>(type: "TEXT", nullable: true),
                     ProcessedCauseOfDeathMatchLevelA = table.Column<string>(type: "TEXT", nullable: true),
                     ProcessedCauseOfDeathMatchLevelB = table.Column<string>(type: "TEXT", nullable: true),
                     ProcessedCauseOfDeathMatchLevelC = table.Column<string>(type: "TEXT", nullable: true),
                     ProcessedCauseOfDeathMatchLevelD = table.Column<string>(type: "TEXT", nullable: true),
+                    ProcessedCauseOfDeathMatchLevelE = table.Column<string>(type: "TEXT", nullable: true),
                     ProcessedCauseOfDeathMatchLevelPart2 = table.Column<string>(type: "TEXT", nullable: true),
                     ProcessedCauseOfDeathTextA = table.Column<string>(type: "TEXT", nullable: true),
                     ProcessedCauseOfDeathTextB = table.Column<string>(type: "TEXT", nullable: true),
                     ProcessedCauseOfDeathTextC = table.Column<string>(type: "TEXT", nullable: true),
                     ProcessedCauseOfDeathTextD = table.Column<string>(type: "TEXT", nullable: true),
-                    Sex = table.Column<string>(type: "TEXT", nullable: true),
-                    VitalStatus = table.Column<string>(type: "TEXT", nullable: true),
-                    FormSourceStatus = table.Column<string>(type: "TEXT", nullable: true),
-                    AuthorizerStatus = table.Column<string>(type: "TEXT", nullable: true),
-                    ProcessedAgeGroupA = table.Column<string>(type: "TEXT", nullable: true),
-                    ProcessedAgeGroupB = table.Column<string>(type: "TEXT", nullable: true),
-                    ProcessedAgeGroupC = table.Column<string>(type: "TEXT", nullable: true),
-                    ProcessedAgeGroupD = table.Column<string>(type: "TEXT", nullable: true),
-                    ProcessedAgeGroupPart2 = table.Column<string>(type: "TEXT", nullable: true),
-                    ProcessedCertifierState = table.Column<string>(type: "TEXT", nullable: true),
-                    ProcessedCertifierType = table.Column<string>(type: "TEXT", nullable: true),
-                    ProcessedDispositionType = table.Column<string>(type: "TEXT", nullable: true),
-                    ProcessedDecedentState = table.Column<string>(type: "TEXT", nullable: true),
-                    Sourced_CauseOfDeath = table.Column<string>(type: "TEXT", nullable: true),
-                    Sourced_CauseOfDeathSubstance = table.Column<string>(type: "TEXT", nullable: true),
-                    SourcedCausesOfDeath = table.Column<string>(type: "TEXT", nullable: true),
-                    PendingLogicCheck = table.Column<string>(type: "TEXT", nullable: true),
-                    SourcedStatus = table.Column<string>(type: "TEXT", nullable: true),
-                    Sourced_UnderlyingCauseOfDeath = table.Column<string>(type: "TEXT", nullable: true),
-                    Sourced_CauseOfDeathOnDeathCertificate = table.Column<string>(type: "TEXT", nullable: true),
-                    PanelMatch = table.Column<string>(type: "TEXT", nullable: true),
-                    Sourced_ContributingCauseOfDeath = table.Column<string>(type: "TEXT", nullable: true),
-                    CertificateKey = table.Column<string>(type: "TEXT", nullable: true),
-                    ProcessedUnderlyingCauseOfDeath = table.Column<string>(type: "TEXT", nullable: true),
-                    Warnings = table.Column<string>(type: "TEXT", nullable: true),
-                    Errors = table.Column<string>(type: "TEXT", nullable: true),
-                    Report = table.Column<string>(type: "TEXT", nullable: true),
-                    TextMatchHasIssues = table.Column<string>(type: "TEXT", nullable: true),
+                    ProcessedCauseOfDeathTextE = table.Column<string>(type: "TEXT", nullable: true),
                     ProcessedCauseOfDeathTextPart2 = table.Column<string>(type: "TEXT", nullable: true),
-                    ProcessedUnderlyingCauseOfDeathText = table.Column<string>(type: "TEXT", nullable: true),
-                    ProcessedUnderlyingCauseOfDeathEntityTitle = table.Column<string>(type: "TEXT", nullable: true),
-                    ProcessedUnderlyingCauseOfDeathMatchLevel = table.Column<string>(type: "TEXT", nullable: true),
-                    DecedentState = table.Column<string>(type: "TEXT", nullable: true),
-                    CertifierState = table.Column<string>(type: "TEXT", nullable: true),
-                    CertifierType = table.Column<string>(type: "TEXT", nullable: true),
-                    DispositionType = table.Column<string>(type: "TEXT", nullable: true),
-                    DateOfDeath = table.Column<string>(type: "TEXT", nullable: true),
-                    MannerOfDeath = table.Column<string>(type: "TEXT", nullable: true),
-                    PlaceOfDeath = table.Column<string>(type: "TEXT", nullable: true),
-                    InjuryDescription = table.Column<string>(type: "TEXT", nullable: true),
-                    InjuryPlace = table.Column<string>(type: "TEXT", nullable: true),
-                    InjuryState = table.Column<string>(type: "TEXT", nullable: true),
-                    AutopsyPerformed = table.Column<string>(type: "TEXT", nullable: true),
-                    AutopsyFindingsAvailable = table.Column<string>(type: "TEXT", nullable: true),
-                    TobaccoUse = table.Column<string>(type: "TEXT", nullable: true),
-                    Pregnancy = table.Column<string>(type: "TEXT", nullable: true),
-                    Race = table.Column<string>(type: "TEXT", nullable: true),
-                    Ethnicity = table.Column<string>(type: "TEXT", nullable: true),
-                    Education = table.Column<string>(type: "TEXT", nullable: true),
-                    MaritalStatus = table.Column<string>(type: "TEXT", nullable: true),
-                    Occupation = table.Column<string>(type: "TEXT", nullable: true),
-                    Industry = table.Column<string>(type: "TEXT", nullable: true),
-                    DecedentCounty = table.Column<string>(type: "TEXT", nullable: true),
-                    ResidenceState = table.Column<string>(type: "TEXT", nullable: true),
-                    Sourced_MannerOfDeath = table.Column<string>(type: "TEXT", nullable: true),
-                    Sourced_Intent = table.Column<string>(type: "TEXT", nullable: true),
-                    WarningMessages = table.Column<string>(type: "TEXT", nullable: true),
-                    ErrorMessages = table.Column<string>(type: "TEXT", nullable: true),
-                    RejectReason = table.Column<string>(type: "TEXT", nullable: true),
-                    Notes = table.Column<string>(type: "TEXT", nullable: true)
+                    ProcessedCauseOfDeathURIA = table.Column<string>(type: "TEXT", nullable: true),
+                    ProcessedCauseOfDeathURIB = table.Column<string>(type: "TEXT", nullable: true),
+                    ProcessedCauseOfDeathURIC = table.Column<string>(type: "TEXT", nullable: true),
+                    ProcessedCauseOfDeathURID = table.Column<string>(type: "TEXT", nullable: true),
+                    ProcessedCauseOfDeathURIE = table.Column<string>(type: "TEXT", nullable: true),
+                    ProcessedCauseOfDeathURIPart2 = table.Column<string>(type: "TEXT", nullable: true),
+                    Reject = table.Column<string>(type: "TEXT", nullable: true),
+                    Report = table.Column<string>(type: "TEXT", nullable: true),
+                    Sex = table.Column<string>(type: "TEXT", nullable: true),
+                    SurgeryDate = table.Column<string>(type: "TEXT", nullable: true),
+                    SurgeryReason = table.Column<string>(type: "TEXT", nullable: true),
+                    SurgeryWasPerformed = table.Column<string>(type: "TEXT", nullable: true),
+                    TextMatchHasIssues = table.Column<bool>(type: "INTEGER", nullable: false),
+                    Timestamp = table.Column<string>(type: "TEXT", nullable: true),
+                    UnderlyingCauseOfDeath = table.Column<string>(type: "TEXT", nullable: true),
+                    UnderlyingCauseOfDeathComputed = table.Column<string>(type: "TEXT", nullable: true),
+                    UnderlyingCauseOfDeathComputedURI = table.Column<string>(type: "TEXT", nullable: true),
+                    UnderlyingCauseOfDeathURI = table.Column<string>(type: "TEXT", nullable: true),
+                    Validate = table.Column<string>(type: "TEXT", nullable: true),
+                    Warnings = table.Column<string>(type: "TEXT", nullable: true)
                 },
                 constraints: table => table.PrimaryKey("PK_DeathCertificates", x => x.Internal_Id));
 
@@ -226,10 +213,9 @@ namespace DorisLocalDb.Migrations
                 table: "DeathCertificates",
                 column: "Edited");
 
-            // Errors, Warnings, Report and TextMatchHasIssues are free text and still indexed. An
-            // index helps only with equality checks and prefix matches on these values. A search
-            // for text inside the value, such as LIKE '%x%', cannot use it. Long values also make
-            // the index larger.
+            // Errors, Warnings and Report are free text and still indexed. An index helps only
+            // with equality checks and prefix matches on these values. A search for text inside
+            // the value, such as LIKE '%x%', cannot use it. Long values also make the index larger.
             migrationBuilder.CreateIndex(
                 name: "IX_DeathCertificates_Errors",
                 table: "DeathCertificates",
@@ -248,7 +234,7 @@ namespace DorisLocalDb.Migrations
                 table: "DeathCertificates",
                 column: "Id");
 
-            // The Processed, Reject and Edited indexes each cover a column that holds only 0 or 1.
+            // The Processed and Edited indexes each cover a column that holds only 0 or 1.
             // Such an index helps most when one of the two values is rare among the rows.
             migrationBuilder.CreateIndex(
                 name: "IX_DeathCertificates_Processed",
@@ -365,7 +351,7 @@ namespace DorisLocalDb.Migrations
                 column: "Report");
 
             // Sex and EstimatedAge are the only demographic columns with an index. Filters on
-            // other columns, such as Race, DateOfDeath or DecedentState, read every row.
+            // other columns, such as DateBirth or DateDeath, read every row.
             migrationBuilder.CreateIndex(
                 name: "IX_DeathCertificates_Sex",
                 table: "DeathCertificates",
