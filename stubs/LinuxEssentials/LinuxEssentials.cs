@@ -4,6 +4,7 @@
 using System.Reflection;
 using System.Text.Json;
 using Microsoft.Maui.ApplicationModel;
+using Microsoft.Maui.Devices;
 using Microsoft.Maui.Storage;
 
 namespace LinuxEssentials
@@ -104,11 +105,22 @@ namespace LinuxEssentials
         private readonly TextWriter _output;
         public TerminalFilePicker(TextReader input, TextWriter output) { _input = input; _output = output; }
 
-        public Task<FileResult> PickAsync(PickOptions options = null)
+        public Task<FileResult> PickAsync(PickOptions options = null) => Task.Run(() =>
         {
-            var types = options?.FileTypes?.Value ?? Enumerable.Empty<string>();
+            var types = options?.FileTypes == null ? Enumerable.Empty<string>() : FileTypes(options.FileTypes);
             var path = TerminalPrompt.AskPath(_input, _output, $"{options?.PickerTitle ?? "Pick a file"} [{string.Join(", ", types)}]", File.Exists);
-            return Task.FromResult(path == null ? null : new FileResult(path));
+            return path == null ? null : new FileResult(path);
+        });
+
+        /// <summary>The types the caller gave for any platform (Linux is not one of MAUI's).</summary>
+        private static IEnumerable<string> FileTypes(FilePickerFileType fileType)
+        {
+            var perPlatform = typeof(FilePickerFileType).GetMethod("GetPlatformFileType", BindingFlags.Instance | BindingFlags.NonPublic);
+            var types = new List<string>();
+            foreach (var platform in new[] { DevicePlatform.WinUI, DevicePlatform.macOS, DevicePlatform.MacCatalyst, DevicePlatform.iOS, DevicePlatform.Android })
+                try { types.AddRange((IEnumerable<string>)perPlatform!.Invoke(fileType, new object[] { platform })!); }
+                catch (TargetInvocationException) { }
+            return types.Select(t => t.TrimStart('.')).Distinct();
         }
 
         public async Task<IEnumerable<FileResult>> PickMultipleAsync(PickOptions options = null)

@@ -372,10 +372,12 @@ namespace DorisLocalDb
             _dorisConfig.TextToCodeConverter.NoOfTextToCodePerformedWithOtherMatch,
         };
         info.PreprocessingPerformed = _dorisConfig.IsSupportedICDLanguage;
+        // The language is kept either way: the dataset information names it when the textual
+        // fields could not be coded in it.
+        info.LanguageUsedInPreprocessing = _dorisConfig.TheLanguage.LanguageCode;
         if (info.PreprocessingPerformed == true)
         {
           info.ICDVersionUsedUsedInPreprocessing = _dorisConfig.ICDVersion;
-          info.LanguageUsedInPreprocessing = _dorisConfig.TheLanguage.LanguageCode;
         }
         
         this._context.DbSummaryInfos.Add(info);
@@ -408,11 +410,11 @@ namespace DorisLocalDb
       }
     }
     
-    public async Task ImportFromJsonAsync(string jsonFileName)
+    public async Task ImportFromJsonAsync(string jsonFileName, string? nameToBeUsed = null)
     {
       _loadedCertificates = 0;
       _dorisConfig.TextToCodeConverter.ResetStatistics();
-      var dorisdbFileName = BuildDorisDbFileName(jsonFileName, null);
+      var dorisdbFileName = BuildDorisDbFileName(jsonFileName, nameToBeUsed);
       DeathCertificateStandard? dc;
 
       // The counting stream is closed here, and the file is read again from the start for the

@@ -1,7 +1,6 @@
 using CommunityToolkit.Maui.Core;
 using CommunityToolkit.Maui.Storage;
 using DorisConfig;
-using DorisDesktop.ViewModels;
 using DorisLocalDb;
 using DorisRuleEngine;
 using System.Linq;
@@ -65,7 +64,7 @@ namespace DorisDesktop.Components
 
             // Version, language and counts are shown only once processing has finished or been
             // cancelled; in other states the summary values are not displayed.
-            if (DbDCProvider.ProcessingStatus == ProcessingStatusEnum.Completed || DbDCProvider.ProcessingStatus == ProcessingStatusEnum.Cancelled)
+            if (DbDCProvider.ProcessingStatus == ProcessingStatusEnum.Processed || DbDCProvider.ProcessingStatus == ProcessingStatusEnum.PartiallyProcessed)
             {
                 // The null-conditional lets a missing summary render as empty text rather than
                 // throw.

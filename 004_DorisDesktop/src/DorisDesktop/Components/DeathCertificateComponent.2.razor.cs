@@ -12,7 +12,6 @@ using System.Timers;
 using Microsoft.JSInterop;
 using DorisRuleEngine.DeathCertificate;
 using DorisRuleEngine.DeathCertificate.Standard;
-using Radzen.Blazor.Rendering;
 using System.Linq;
 
 using Expressions.DurationNS;
@@ -20,7 +19,6 @@ using OCT.PostCoordination;
 using OCT.LinearizationsNS;
 using System.Text.RegularExpressions;
 using DorisLocalDb;
-using DorisRuleEngine.Configuration;
 using static System.Collections.Specialized.BitVector32;
 using static System.Net.Mime.MediaTypeNames;
 

@@ -1,9 +1,7 @@
-using DorisDesktop.Views;
 using DorisLocalDb;
 using Microsoft.AspNetCore.Components;
 using Microsoft.JSInterop;
 
-using Date = OCT.Base.Date;
 using Language = OCT.Base.Language;
 using Radzen;
 
@@ -103,6 +101,14 @@ namespace DorisDesktop.Components
             {"Seconds", "DORIS_DC_IntervalTypeSeconds"},
             {"Unknown", "DORIS_DC_General_Unknown"}
         };
+
+        /// <summary>
+        /// Upper bounds of the fetal or infant death numbers: hours survived within 24 hours,
+        /// birth weight in grams, completed weeks of pregnancy and the mother's age in years.
+        /// </summary>
+        public int maxHours = 24;
+        public int maxBirthWeight = 9999;
+        public int maxWeeksOrAge = 99;
 
         #endregion
     }

@@ -101,8 +101,6 @@ namespace DorisDesktop.Components
         private List<Condition>? ConditionsAutoE;
         private List<Condition>? ConditionsAutoP2;
 
-        public bool IsSaveDisabled = false;
-
         #region Update fields from database
 
         /// <summary>

@@ -326,7 +326,7 @@ namespace DorisDesktop.Pages
                     // The status is set and rendered before the open starts so the footer shows
                     // the opening indicator. The 300 ms delay gives the renderer time to show it
                     // before the open begins.
-                    DbDCProvider.OpeningStatus = OpeningStatusEnum.Opening;
+                    DbDCProvider.OpeningStatus = OpeningStatusEnum.OpeningDb;
 
                     await InvokeAsync(() =>
                     {
@@ -334,7 +334,7 @@ namespace DorisDesktop.Pages
                     });
                     await Task.Delay(300);
 
-                    await DbDCProvider.OpenDorisDb(result.FullPath, OpeningStatusEnum.Opened);
+                    await DbDCProvider.OpenDorisDb(result.FullPath, OpeningStatusEnum.DbOpen);
 
                     // FilteredRowCount is reset to the full count because a newly opened dataset
                     // starts with no filter.
@@ -357,9 +357,9 @@ namespace DorisDesktop.Pages
             {
                 Error = L("DORIS_UI_ProblemOpeningDataset");
                 JSRuntime.InvokeVoidAsync("console.log", "file picker exception" + ex.Message);
-                // On any failure the provider is returned to NoFileOpen, which shows the start
+                // On any failure the provider is returned to NoDbOpen, which shows the start
                 // information again in place of a half-open dataset.
-                DbDCProvider.OpeningStatus = OpeningStatusEnum.NoFileOpen;
+                DbDCProvider.OpeningStatus = OpeningStatusEnum.NoDbOpen;
             }
         }
 
@@ -390,7 +390,7 @@ namespace DorisDesktop.Pages
                     // puts back the status from before the import, for example Opened when a
                     // dataset was already shown.
                     var statusBefore = DbDCProvider.OpeningStatus;
-                    DbDCProvider.OpeningStatus = OpeningStatusEnum.Importing;
+                    DbDCProvider.OpeningStatus = OpeningStatusEnum.ImportingIntoDb;
 
                     await InvokeAsync(() =>
                     {
@@ -424,7 +424,7 @@ namespace DorisDesktop.Pages
 
                     // Ask for the dataset name
                     var fn = result.FullPath;
-                    var fileInfo = new FileInfo(fn);
+                    var fileInfo = new System.IO.FileInfo(fn);
                     // File name without its extension, used as the suggested dataset name.
                     // Example: "deaths2023.xlsx" gives "deaths2023".
                     var fnWithoutExt = fileInfo.Name.Substring(0, fileInfo.Name.Length - fileInfo.Extension.Length);
@@ -463,8 +463,9 @@ namespace DorisDesktop.Pages
                         // follows the provider's counters while the import awaits.
                         timer = TimerBasedRefresh(1000);
 
-                        await DbDCProvider.ImportFromJsonAsync(result.FullPath);
+                        await DbDCProvider.ImportFromJsonAsync(result.FullPath, fileName);
                         GridCount = DbDCProvider.Count;
+                        FilteredRowCount = GridCount;
                         await InvokeAsync(() =>
                         {
                             StateHasChanged();
@@ -488,6 +489,7 @@ namespace DorisDesktop.Pages
                         await DbDCProvider.ImportFromCSVAsync(fn, ",", fileName);
 
                         GridCount = DbDCProvider.Count;
+                        FilteredRowCount = GridCount;
 
                         if (TheRadzenGrid != null)
                             await TheRadzenGrid.Reload();
@@ -506,7 +508,7 @@ namespace DorisDesktop.Pages
                 Error = L("DORIS_UI_ProblemImportingFile");
                 JSRuntime.InvokeVoidAsync("console.log", "file picker exception" + ex.Message);
                 // Any import failure leaves no dataset open, even if one was open before.
-                DbDCProvider.OpeningStatus = OpeningStatusEnum.NoFileOpen;
+                DbDCProvider.OpeningStatus = OpeningStatusEnum.NoDbOpen;
             }
             await InvokeAsync(() =>
             {
@@ -1021,8 +1023,8 @@ namespace DorisDesktop.Pages
 
             // The footer appears only while a long operation runs or an error is set;
             // BuildFooterContent picks which one to show.
-            if (DbDCProvider.OpeningStatus == OpeningStatusEnum.Importing
-                || DbDCProvider.OpeningStatus == OpeningStatusEnum.Opening
+            if (DbDCProvider.OpeningStatus == OpeningStatusEnum.ImportingIntoDb
+                || DbDCProvider.OpeningStatus == OpeningStatusEnum.OpeningDb
                 || DbDCProvider.ProcessingStatus == ProcessingStatusEnum.Processing
                 || Exporting
                 || Error != null)
@@ -1046,7 +1048,7 @@ namespace DorisDesktop.Pages
             builder.AddAttribute(43, "class", "topsection");
             // The start information shows only when no file is open, and the grid only when one is
             // fully opened. During opening or importing, neither is shown.
-            if (DbDCProvider.OpeningStatus == OpeningStatusEnum.NoFileOpen)
+            if (DbDCProvider.OpeningStatus == OpeningStatusEnum.NoDbOpen)
             {
                 builder.OpenComponent<DorisInfo>(44);
                 builder.AddComponentParameter(45, "TheLanguage", TheDorisConfig.TheLanguage);
@@ -1056,7 +1058,7 @@ namespace DorisDesktop.Pages
 
             builder.OpenElement(50, "div");
             builder.AddAttribute(51, "class", "bottomsection");
-            if (DbDCProvider.OpeningStatus == OpeningStatusEnum.Opened)
+            if (DbDCProvider.OpeningStatus == OpeningStatusEnum.DbOpen)
             {
                 BuildDatasetView(builder);
             }
@@ -1070,13 +1072,13 @@ namespace DorisDesktop.Pages
         {
             // Menu items are re-evaluated on every render, so they follow the provider's status
             // changes.
-            bool datasetOpened = DbDCProvider.OpeningStatus == OpeningStatusEnum.Opened;
+            bool datasetOpened = DbDCProvider.OpeningStatus == OpeningStatusEnum.DbOpen;
             bool datasetProcessed = DbDCProvider.ProcessingStatus == ProcessingStatusEnum.Processed;
 
             // The data menu is disabled while a dataset is being opened or imported, and while
             // processing runs.
             AddMenuItem(builder, 0, L("DORIS_UI_Data"), "folder_open",
-                disabled: (DbDCProvider.OpeningStatus != OpeningStatusEnum.NoFileOpen && DbDCProvider.OpeningStatus != OpeningStatusEnum.Opened) || DbDCProvider.ProcessingStatus == ProcessingStatusEnum.Processing,
+                disabled: (DbDCProvider.OpeningStatus != OpeningStatusEnum.NoDbOpen && DbDCProvider.OpeningStatus != OpeningStatusEnum.DbOpen) || DbDCProvider.ProcessingStatus == ProcessingStatusEnum.Processing,
                 childContent: dataMenu =>
                 {
                     AddMenuItem(dataMenu, 0, L("DORIS_UI_OpenDorisDataset"), "open_in_new", OpenDataset);
@@ -1151,7 +1153,7 @@ namespace DorisDesktop.Pages
             // depend on the machine's locale.
             var culture = CultureInfo.CreateSpecificCulture("en-US");
 
-            if (DbDCProvider.OpeningStatus == OpeningStatusEnum.Importing)
+            if (DbDCProvider.OpeningStatus == OpeningStatusEnum.ImportingIntoDb)
             {
                 builder.OpenElement(0, "span");
                 builder.AddAttribute(1, "class", "messagetext");
@@ -1177,7 +1179,7 @@ namespace DorisDesktop.Pages
                     builder.CloseElement();
                 }
             }
-            else if (DbDCProvider.OpeningStatus == OpeningStatusEnum.Opening)
+            else if (DbDCProvider.OpeningStatus == OpeningStatusEnum.OpeningDb)
             {
                 builder.OpenElement(11, "div");
                 builder.AddMarkupContent(12, "<img src=\"loading.gif\">");
@@ -1223,7 +1225,7 @@ namespace DorisDesktop.Pages
                 // still running.
                 builder.AddComponentParameter(33, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, () => Error = null));
                 builder.AddComponentParameter(34, "Icon", "close");
-                builder.AddComponentParameter(35, "ButtonStyle", ButtonStyle.Base);
+                builder.AddComponentParameter(35, "ButtonStyle", ButtonStyle.Light);
                 builder.AddComponentParameter(36, "Variant", Variant.Text);
                 builder.AddComponentParameter(37, "Size", ButtonSize.Small);
                 builder.CloseComponent();
