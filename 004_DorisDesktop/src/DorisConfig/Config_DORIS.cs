@@ -213,7 +213,7 @@ namespace DorisDesktop
             TheLanguage = language;
 
             OnLanguageInitialized?.Invoke(this, new EventArgs());
-            if (SupportedICDLanguages.Contains(language))
+            if (SupportedICDLanguages.Contains(language) || SupportedPrereleaseICDLanguages.Contains(language))
             {
                 // This call is not awaited; loading runs in the background and signals through
                 // OnInitializing and OnInitialized.
