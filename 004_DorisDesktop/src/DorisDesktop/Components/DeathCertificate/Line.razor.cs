@@ -465,6 +465,9 @@ public class Line : ComponentBase
         __builder.AddComponentParameter(55, "class", "flex-grow-1 me-2");
         __builder.AddComponentParameter(56, "Placeholder", Placeholder);
         __builder.AddComponentParameter(57, "onkeydown", new Action<KeyboardEventArgs>(HandleKeyDown));
+        // The text box reports its value on change (when it loses focus); the typed text is taken
+        // as it is entered too, so that Enter finds it.
+        __builder.AddComponentParameter(57, "oninput", new Action<ChangeEventArgs>(e => currentInput = (string)e.Value));
         __builder.AddComponentParameter(58, "Disabled", IsSaveDisabled);
         __builder.AddComponentParameter(59, "Value", currentInput);
         __builder.AddComponentParameter(60, "ValueChanged", EventCallback.Factory.Create<string>(this, value => currentInput = value));
