@@ -108,12 +108,14 @@ public class CertificateTests(AppFixture fixture)
         Assert.Null(entity.CauseOfDeathCodeA);
         Assert.Equal("True", entity.Reject);
 
+        form.Instance.EstimatedAgeValue = 50;
+        form.Instance.EstimatedAgeType = "Years";
         await form.InvokeAsync(() => form.Instance.Save());
         Assert.True(entity.Edited);
         var reopened = new DbDeathCertificateProvider(fixture.Config);
         await reopened.OpenDorisDb(provider.DorisDbFullFileName);
         var stored = reopened.GetDeathCertificateEntities().First(e => e.CertificateKey == "b");
-        Assert.Equal(("BA41", true), (stored.CauseOfDeathCodeA, stored.Edited));
+        Assert.Equal(("BA41", true, "P50Y"), (stored.CauseOfDeathCodeA, stored.Edited, stored.EstimatedAge));
         Assert.Contains("Saved", form.Markup);
     }
 }

@@ -104,13 +104,13 @@ namespace DorisDesktop.Components
 
             }
             // The stored estimated age is compared with the form's value and type, and the
-            // conversion runs only when either one differs. A negative value or an empty type
-            // skips this step.
+            // conversion runs only when either one differs or no age is stored. A negative value
+            // or an empty type skips this step.
             if (EstimatedAgeValue != null && EstimatedAgeValue >= 0 && EstimatedAgeType != null && EstimatedAgeType != "")
             {
-                if (EstimatedAgeValue != Utils.DurationFromStandardGetValue(dcf.EstimatedAge) || EstimatedAgeType != Utils.DurationFromStandardGetType(dcf.EstimatedAge))
+                if (string.IsNullOrEmpty(dcf.EstimatedAge) || EstimatedAgeValue != Utils.DurationFromStandardGetValue(dcf.EstimatedAge) || EstimatedAgeType != Utils.DurationFromStandardGetType(dcf.EstimatedAge))
                 {
-                    Utils.DurationToStandard(EstimatedAgeValue.Value, EstimatedAgeType);
+                    dcf.EstimatedAge = Utils.DurationToStandard(EstimatedAgeValue.Value, EstimatedAgeType);
                 }
             }
             // -1 is the form's "no selection" value, and it is stored as an empty string instead
