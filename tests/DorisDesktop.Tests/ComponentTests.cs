@@ -70,6 +70,68 @@ public class ComponentTests(AppFixture fixture)
     }
 
     [Fact]
+    public async Task GridFiltersTheEmptyValueAsMissingAndTheFilterButtonsFindIssues()
+    {
+        var processed = await fixture.ProcessedDataset("filters");
+        using var ctx = fixture.Context(new DbDeathCertificateProvider(fixture.Config), new FixedPicker(processed.DorisDbFullFileName));
+        var page = ctx.Render<DorisMain>();
+        await page.InvokeAsync(() => page.Instance.OpenDataset());
+        page.WaitForAssertion(() => Assert.Contains("Records found: 2", page.Markup));
+        var grid = page.FindComponent<RadzenDataGrid<DeathCertificateEntity>>();
+
+        // The empty value means missing: only "b" has no text on line A.
+        await page.InvokeAsync(() => grid.Instance.LoadData.InvokeAsync(new LoadDataArgs { Filter = "(CauseOfDeathTextA == \"\")", Skip = 0, Top = 10 }));
+        page.WaitForAssertion(() => Assert.Contains("Records found: 1", page.Markup));
+
+        // The filter buttons, as a user clicks them.
+        page.Find("button[title='Clear all filters']").Click();
+        page.WaitForAssertion(() => Assert.Contains("Records found: 2", page.Markup));
+        page.Find("button[title='Processing issues']").Click();
+        page.WaitForAssertion(() => Assert.Contains("Records found: 1", page.Markup));
+        page.Find("button[title='Clear all filters']").Click();
+        page.WaitForAssertion(() => Assert.Contains("Records found: 2", page.Markup));
+        page.Find("button[title='Text-to-code issues']").Click();
+        page.WaitForAssertion(() => Assert.Contains("Records found: 0", page.Markup));
+    }
+
+    [Fact]
+    public async Task DatasetFolderChangeIsStoredAndACancelledPickShowsTheError()
+    {
+        using var ctx = fixture.Context(new DbDeathCertificateProvider(fixture.Config));
+        var dialogs = ctx.Render<RadzenDialog>();
+        var page = ctx.Render<DorisMain>();
+        var before = fixture.Config.DefaultDatasetFolder;
+        var folder = Directory.CreateDirectory(Path.Combine(fixture.Root, "chosen")).FullName;
+        CommunityToolkit.Maui.Storage.FolderPicker.Input = new StringReader(folder + "\n\n");
+        CommunityToolkit.Maui.Storage.FolderPicker.Output = TextWriter.Null;
+        try
+        {
+            var change = page.InvokeAsync(() => page.Instance.SetDefaultDatasetFolder());
+            dialogs.WaitForAssertion(() => Assert.Contains(before, dialogs.Markup));
+            dialogs.FindAll("button").Single(b => b.TextContent.Contains("Yes")).Click();
+            dialogs.WaitForAssertion(() => Assert.Contains("The dataset folder has been changed to", dialogs.Markup));
+            dialogs.FindAll("button").Single(b => b.TextContent.Contains("OK")).Click();
+            await change;
+            Assert.Equal(folder, fixture.Config.DefaultDatasetFolder);
+            Assert.Equal(folder, Preferences.Default.Get("defaultDatasetFolder", ""));
+
+            var cancelled = page.InvokeAsync(() => page.Instance.SetDefaultDatasetFolder());
+            dialogs.WaitForAssertion(() => Assert.Contains("Yes", dialogs.Markup));
+            dialogs.FindAll("button").Single(b => b.TextContent.Contains("Yes")).Click();
+            await cancelled;
+            page.Render();
+            Assert.StartsWith("Problem changing the dataset folder", page.Find(".error").TextContent.Trim());
+            Assert.Equal(folder, fixture.Config.DefaultDatasetFolder);
+        }
+        finally
+        {
+            fixture.Config.DefaultDatasetFolder = before;
+            CommunityToolkit.Maui.Storage.FolderPicker.Input = Console.In;
+            CommunityToolkit.Maui.Storage.FolderPicker.Output = Console.Out;
+        }
+    }
+
+    [Fact]
     public async Task FileNameDialogReturnsTheTypedNameOrNull()
     {
         using var ctx = fixture.Context();

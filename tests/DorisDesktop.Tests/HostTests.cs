@@ -24,6 +24,9 @@ public class HostTests
         Assert.Contains("Blazor.rootComponents.add(document.querySelector(\"#app\")", start);
         Assert.True((await http.GetAsync("/_framework/blazor.server.js")).IsSuccessStatusCode);
         Assert.True((await http.GetAsync("/js/resizeHelper.js")).IsSuccessStatusCode);
+        // Links to other sites are handed to the system's browser.
+        Assert.Contains("_linuxhost/open", start);
+        Assert.True((await http.PostAsync("/_linuxhost/open?url=https%3A%2F%2Fdocs.example%2F", null)).IsSuccessStatusCode);
         await app.StopAsync();
     }
 }
