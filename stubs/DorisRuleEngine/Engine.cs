@@ -37,24 +37,13 @@ namespace DorisRuleEngine
         public const string DORIS_FILE_VERSION = "2";
         public const string RulesFileName = "doris_rules.txt";
 
-        private readonly InMemoryOntology _icd11;
-        public Classification Classification { get; }
         public EngineSupport EngineSupport { get; } = new();
-        public string RulesVersion { get; private set; }
 
-        public DorisEngine(Classification classification, InMemoryOntology icd11)
-        {
-            Classification = classification;
-            _icd11 = icd11;
+        public DorisEngine(Classification classification, InMemoryOntology icd11) =>
             EngineSupport.Linearization = icd11.GetLinearization("MMS");
-        }
 
-        /// <summary>Reads the rules file that the DORIS zip put into the folder.</summary>
-        public async Task LoadFromFolderAsync(string folder)
-        {
-            var lines = await File.ReadAllLinesAsync(Path.Combine(folder, RulesFileName));
-            RulesVersion = lines.FirstOrDefault(l => l.StartsWith("version"))?.Split('\t').Last();
-        }
+        /// <summary>Reads the rules file that the DORIS zip put into the folder; a missing one throws.</summary>
+        public Task LoadFromFolderAsync(string folder) => File.ReadAllLinesAsync(Path.Combine(folder, RulesFileName));
 
         public void Compile(DeathCertificateStandard dc, bool computeUnderlyingCause, bool verbose, bool createReport, string onlyRule, bool checkCodes)
         {

@@ -459,13 +459,11 @@ namespace DorisRuleEngine.DeathCertificate.Standard
         }
     }
 
-    /// <summary>Writes ExtraFields as one CSV column of JSON, and reads it back.</summary>
+    /// <summary>Writes ExtraFields as one CSV column of JSON; FromCSV reads it back with Parse.</summary>
     public class ExtraFieldsConverter : DefaultTypeConverter
     {
         public override string ConvertToString(object value, IWriterRow row, MemberMapData memberMapData) =>
             value is Dictionary<string, string> d && d.Count > 0 ? System.Text.Json.JsonSerializer.Serialize(d) : "";
-
-        public override object ConvertFromString(string text, IReaderRow row, MemberMapData memberMapData) => Parse(text);
 
         public static Dictionary<string, string> Parse(string text) =>
             string.IsNullOrWhiteSpace(text) ? new() : System.Text.Json.JsonSerializer.Deserialize<Dictionary<string, string>>(text);

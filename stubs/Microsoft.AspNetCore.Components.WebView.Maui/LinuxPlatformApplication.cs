@@ -55,7 +55,6 @@ namespace Microsoft.AspNetCore.Components.WebView.Maui
             foreach (var service in BlazorWebViewServiceCollectionExtensions.AppServices ?? new ServiceCollection())
                 if (!IsMauiHostType(service.ServiceType) && !builder.Services.Any(s => s.ServiceType == service.ServiceType))
                     builder.Services.Add(service);
-            builder.Services.AddRazorComponents().AddInteractiveServerComponents();
             builder.Services.AddServerSideBlazor(options =>
             {
                 for (int i = 0; i < webView.RootComponents.Count; i++)
@@ -68,7 +67,6 @@ namespace Microsoft.AspNetCore.Components.WebView.Maui
             app.MapGet("/_framework/blazor.webview.js", () => Results.Text(StartScript(webView), "text/javascript"));
             app.MapPost("/_linuxhost/open", (string url) => OpenOutside(url));
             app.MapStaticAssets();
-            app.UseStaticFiles();
             app.MapBlazorHub();
             return app;
         }

@@ -22,11 +22,9 @@ namespace OCT.LinearizationsNS
 
     public interface ILinearization
     {
-        string Name { get; }
         string ReleaseId { get; }
         LinearizationEntity GetEntityByCode(string code);
         LinearizationEntity GetEntityById(string id);
-        IEnumerable<LinearizationEntity> Entities { get; }
     }
 }
 
@@ -39,13 +37,10 @@ namespace OCT.InMemory
         private readonly Dictionary<string, LinearizationEntity> _byCode = new(StringComparer.OrdinalIgnoreCase);
         private readonly Dictionary<string, LinearizationEntity> _byId = new();
 
-        public string Name { get; }
         public string ReleaseId { get; }
-        public IEnumerable<LinearizationEntity> Entities => _byCode.Values;
 
-        public InMemoryLinearization(string name, string releaseId, IEnumerable<LinearizationEntity> entities)
+        public InMemoryLinearization(string releaseId, IEnumerable<LinearizationEntity> entities)
         {
-            Name = name;
             ReleaseId = releaseId;
             foreach (var e in entities)
             {
@@ -83,7 +78,7 @@ namespace OCT.InMemory
                     if (cells[i].Length > 0) entity.Titles[languages[i]] = cells[i];
                 entities.Add(entity);
             }
-            return new InMemoryOntology(date, new InMemoryLinearization("MMS", date.ToString("yyyy-MM"), entities));
+            return new InMemoryOntology(date, new InMemoryLinearization(date.ToString("yyyy-MM"), entities));
         }
 
         public ILinearization GetLinearization(string name) => name == "MMS" ? _mms : null;
@@ -116,7 +111,6 @@ namespace OCT.PostCoordination
     public class PostcoordinationCodeSetResult
     {
         public bool Error { get; init; }
-        public string ErrorMessage { get; init; }
         public PostcoordinationCodeSet PCCS { get; init; }
     }
 
@@ -135,38 +129,38 @@ namespace OCT.PostCoordination
 
         public static PostcoordinationCodeSetResult CreateFromCode(ILinearization linearization, string code, bool allowClusters = true)
         {
-            if (linearization == null || string.IsNullOrWhiteSpace(code)) return Fail("no code");
+            if (linearization == null || string.IsNullOrWhiteSpace(code)) return Fail;
             var parts = new List<(LinearizationEntity, char)>();
             char separator = ' ';
             foreach (var piece in Regex.Split(code.Trim(), @"([&/])"))
             {
                 if (piece == "&" || piece == "/") { separator = piece[0]; continue; }
                 var entity = linearization.GetEntityByCode(piece.Trim());
-                if (entity == null) return Fail($"code {piece.Trim()} not found");
+                if (entity == null) return Fail;
                 parts.Add((entity, separator));
             }
-            if (parts.Count > 1 && !allowClusters) return Fail("clusters not allowed");
+            if (parts.Count > 1 && !allowClusters) return Fail;
             return new PostcoordinationCodeSetResult { PCCS = new PostcoordinationCodeSet(linearization, parts) };
         }
 
         public static PostcoordinationCodeSetResult CreateFromLinUri(ILinearization linearization, string uri, bool allowClusters = true)
         {
-            if (linearization == null || string.IsNullOrWhiteSpace(uri)) return Fail("no uri");
+            if (linearization == null || string.IsNullOrWhiteSpace(uri)) return Fail;
             var matches = Regex.Matches(uri, UriPattern);
-            if (matches.Count == 0) return Fail("not an ICD-11 URI");
+            if (matches.Count == 0) return Fail;
             var parts = new List<(LinearizationEntity, char)>();
             for (int i = 0; i < matches.Count; i++)
             {
                 var entity = linearization.GetEntityById(matches[i].Groups[1].Value);
-                if (entity == null) return Fail($"uri {matches[i].Value} not found");
+                if (entity == null) return Fail;
                 char separator = i == 0 ? ' ' : uri[matches[i].Index - 1];
                 parts.Add((entity, separator));
             }
-            if (parts.Count > 1 && !allowClusters) return Fail("clusters not allowed");
+            if (parts.Count > 1 && !allowClusters) return Fail;
             return new PostcoordinationCodeSetResult { PCCS = new PostcoordinationCodeSet(linearization, parts) };
         }
 
-        private static PostcoordinationCodeSetResult Fail(string message) => new() { Error = true, ErrorMessage = message };
+        private static readonly PostcoordinationCodeSetResult Fail = new() { Error = true };
 
         private string Join(Func<LinearizationEntity, string> text, string separatorPad = "") =>
             string.Concat(_parts.Select((p, i) => (i == 0 ? "" : separatorPad + p.Separator + separatorPad) + text(p.Entity)));
