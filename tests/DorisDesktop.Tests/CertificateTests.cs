@@ -5,6 +5,7 @@ using DorisLocalDb;
 using Condition = DorisRuleEngine.DeathCertificate.Standard.Condition;
 using Line = DorisDesktop.Components.DeathCertificate.Line;
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Web;
 using OCT.Base;
 
 namespace DorisDesktop.Tests;
@@ -50,9 +51,20 @@ public class CertificateTests(AppFixture fixture)
         Assert.Equal(("BA00", "Essential hypertension", "P3Y", "http://id.who.int/icd/entity/1209640734"),
             (added.Code, added.Text, added.Interval, added.LinearizationURI));
 
+        // Enter acts as ADD: the code is added once and the box empties, even after the change
+        // event that the browser sends after Enter; an unknown code stays with its error.
+        var box = line.Find("input.rz-textbox");
+        box.Input("db94");
+        box.KeyDown(new KeyboardEventArgs { Code = "Enter" });
+        line.Find("input.rz-textbox").Change("db94");
+        line.Find("input.rz-textbox").KeyDown(new KeyboardEventArgs { Code = "Enter" });
+        Assert.Equal(["BA00", "DB94"], conditions.Select(c => c.Code));
+        Assert.Equal("", line.Find("input.rz-textbox").GetAttribute("value"));
+
         Type(line, "ZZ99");
-        Assert.Single(conditions);
+        Assert.Equal(2, conditions.Count);
         Assert.Contains("Code ZZ99 was not found", line.Markup);
+        Assert.Equal("ZZ99", line.Find("input.rz-textbox").GetAttribute("value"));
 
         var proxy = DispatchProxy.Create<global::DorisConfig.IDorisConfig, NotLoadedConfig>();
         ((NotLoadedConfig)(object)proxy).Loaded = fixture.Config;

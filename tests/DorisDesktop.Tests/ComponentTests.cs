@@ -14,7 +14,8 @@ public class ComponentTests(AppFixture fixture)
 {
     private sealed class FixedPicker(string path) : IFilePicker
     {
-        public Task<FileResult> PickAsync(PickOptions options = null) => Task.FromResult(path == null ? null : new FileResult(path));
+        public string Picked = path;
+        public Task<FileResult> PickAsync(PickOptions options = null) => Task.FromResult(Picked == null ? null : new FileResult(Picked));
         public Task<IEnumerable<FileResult>> PickMultipleAsync(PickOptions options = null) => throw new NotSupportedException();
     }
 
@@ -58,8 +59,9 @@ public class ComponentTests(AppFixture fixture)
     public async Task OpenedDatasetShowsTheGridAndComputedColumns()
     {
         var processed = await fixture.ProcessedDataset("grid");
-        var path = processed.DorisDbFullFileName;
-        using var ctx = fixture.Context(new DbDeathCertificateProvider(fixture.Config), new FixedPicker(path));
+        var picker = new FixedPicker(processed.DorisDbFullFileName);
+        using var ctx = fixture.Context(new DbDeathCertificateProvider(fixture.Config), picker);
+        var dialogs = ctx.Render<RadzenDialog>();
         var page = ctx.Render<DorisMain>();
         await page.InvokeAsync(() => page.Instance.OpenDataset());
         page.WaitForAssertion(() => Assert.Contains("Records found: 2", page.Markup));
@@ -67,6 +69,16 @@ public class ComponentTests(AppFixture fixture)
         var titles = page.FindComponents<RadzenDataGridColumn<DeathCertificateEntity>>().Select(c => c.Instance.Title).ToList();
         Assert.Contains("Underlying cause of death", titles);
         Assert.Contains("Reject", titles);
+
+        // A JSON import made while the dataset is shown lists its own certificates at once.
+        picker.Picked = Path.Combine(fixture.Root, "imported.json");
+        File.WriteAllText(picker.Picked, """[ { "AdministrativeData": { "CertificateKey": "z" } } ]""");
+        var import = page.InvokeAsync(() => page.Instance.ImportFromFile());
+        dialogs.WaitForAssertion(() => Assert.Contains("New datasets are created in", dialogs.Markup));
+        dialogs.FindAll("button").Single(b => b.TextContent.Contains("OK")).Click();
+        await import;
+        page.WaitForAssertion(() => Assert.Contains("Records found: 1", page.Markup));
+        Assert.Equal(["z"], page.FindComponent<RadzenDataGrid<DeathCertificateEntity>>().Instance.Data.Select(e => e.CertificateKey));
     }
 
     [Fact]

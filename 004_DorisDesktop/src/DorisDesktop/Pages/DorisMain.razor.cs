@@ -466,6 +466,10 @@ namespace DorisDesktop.Pages
                         await DbDCProvider.ImportFromJsonAsync(result.FullPath, fileName);
                         GridCount = DbDCProvider.Count;
                         FilteredRowCount = GridCount;
+
+                        if (TheRadzenGrid != null)
+                            await TheRadzenGrid.Reload();
+
                         await InvokeAsync(() =>
                         {
                             StateHasChanged();

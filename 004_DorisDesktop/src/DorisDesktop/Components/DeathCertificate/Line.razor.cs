@@ -465,12 +465,12 @@ public class Line : ComponentBase
         __builder.AddComponentParameter(55, "class", "flex-grow-1 me-2");
         __builder.AddComponentParameter(56, "Placeholder", Placeholder);
         __builder.AddComponentParameter(57, "onkeydown", new Action<KeyboardEventArgs>(HandleKeyDown));
-        // The text box reports its value on change (when it loses focus); the typed text is taken
-        // as it is entered too, so that Enter finds it.
+        // The typed text is taken as it is entered, so that Enter finds it. The change event that
+        // the browser sends after Enter carries the text just added, so it only re-renders the box.
         __builder.AddComponentParameter(57, "oninput", new Action<ChangeEventArgs>(e => currentInput = (string)e.Value));
         __builder.AddComponentParameter(58, "Disabled", IsSaveDisabled);
         __builder.AddComponentParameter(59, "Value", currentInput);
-        __builder.AddComponentParameter(60, "ValueChanged", EventCallback.Factory.Create<string>(this, value => currentInput = value));
+        __builder.AddComponentParameter(60, "ValueChanged", EventCallback.Factory.Create<string>(this, StateHasChanged));
         __builder.AddComponentParameter(61, "ValueExpression", (Expression<Func<string>>)(() => currentInput));
         __builder.CloseComponent();
         __builder.AddMarkupContent(62, "\r\n    ");
