@@ -103,18 +103,17 @@ namespace Expressions
                 return (true, $"could not parse the expression '{theExpressionString}'");
             try
             {
-                // Evaluating once here calls the delegates and checks that the result casts to
-                // bool; a numeric result fails the cast.
-                var theResult = (bool)TheExpression.Evaluate(); //here is a way to ensure it is a boolean expression
+                // Evaluating once here calls the delegates and checks that the result is a bool;
+                // a numeric result is not.
+                var theResult = TheExpression.Evaluate(); //here is a way to ensure it is a boolean expression
+                if (!(theResult is bool))
+                    return (true, $"the expression '{theExpressionString}' is not a boolean expression");
             }
             catch (Exception ex)
             {
-                // The cast failure is recognised by its message text, so any other exception's
-                // message is passed through unchanged.
-                if (ex.Message.StartsWith("Unable to cast"))
-                    return (true, $"the expression '{theExpressionString}' is not a boolean expression");
-                else
-                    return (true, ex.Message);
+                // Any exception thrown while evaluating, such as a bad argument to V(), Vs() or
+                // CompareDurations, is passed through with its own message.
+                return (true, ex.Message);
             }
             return (false, "");
         }

@@ -52,6 +52,10 @@ public class DurationTests
         Assert.NotNull(e2);
         new Duration("P1D1Y", out var e3);
         Assert.NotNull(e3);
+        new Duration("P5S", out var e4);
+        Assert.NotNull(e4);
+        new Duration("P3X", out var e5);
+        Assert.NotNull(e5);
     }
 
     [Fact]

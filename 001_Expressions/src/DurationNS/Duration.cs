@@ -230,7 +230,7 @@ namespace Expressions.DurationNS
                     Minutes = val;
                     val = -1;
                 }
-                else if (Char.ToLower(s[i]) == 's' || inDatePart == true)
+                else if (Char.ToLower(s[i]) == 's' && inDatePart == false)
                 {
                     if (Seconds != 0)
                     {
@@ -239,6 +239,11 @@ namespace Expressions.DurationNS
                     }
                     Seconds = val;
                     val = -1;
+                }
+                else
+                {
+                    errorOut = formatErrorException;
+                    return;
                 }
             }
             // Values are normalised after parsing, so "PT90M" becomes one hour and thirty minutes.
