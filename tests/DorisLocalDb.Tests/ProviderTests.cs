@@ -138,6 +138,11 @@ public class ProviderTests(ConfigFixture fixture)
         var opened = fixture.Provider();
         await opened.OpenDorisDb(p.DorisDbFullFileName);
         Assert.Equal((2, true, true, ProcessingStatusEnum.UnProcessed), (opened.Count, opened.ContainsCodedData, opened.ContainsTextualData, opened.ProcessingStatus));
+        Key(opened, "c1").ExtraFields["Region"] = "West";
+        await opened.SaveChangesAsync();
+        var again = fixture.Provider();
+        await again.OpenDorisDb(p.DorisDbFullFileName);
+        Assert.Equal("West", Key(again, "c1").ExtraFields["Region"]);
         var textOnly = fixture.Provider();
         await textOnly.OpenDorisDb(fromExcel.DorisDbFullFileName);
         Assert.False(textOnly.ContainsCodedData);

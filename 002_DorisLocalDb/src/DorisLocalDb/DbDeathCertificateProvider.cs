@@ -44,7 +44,7 @@ namespace DorisLocalDb
     public ProcessingStatusEnum ProcessingStatus { get; set; }
 
     /// <summary>
-    /// -1 means no import is running. The CSV import sets it back to -1 when it finishes.
+    /// -1 means no import is running. The CSV and JSON imports set it back to -1 when they finish.
     /// </summary>
     public int RecordsInFileBeingImported = -1;
 
@@ -149,7 +149,7 @@ namespace DorisLocalDb
       
       // Reopening the same file keeps the existing context and its cached counters.
       if (this._context != null && this._context.DorisDbFilesFolder == this.DorisDbFilesFolder
-                                && this._context.DbFileName == dorisDbFileName)
+                                && this._context.DbFileName == DorisDbFileName)
       {
         return; // already opened
       }
@@ -163,9 +163,11 @@ namespace DorisLocalDb
       }
       catch (Exception e)
       {
+        migrationContext.Dispose();
         throw new InvalidOperationException("Error opening DorisDb", e);
       }
       migrationContext.Dispose();
+      this._context?.Dispose();
       this._context = new DeathCertificateContext(DorisDbFilesFolder, DorisDbFileName);
       // Counted before SetDbParameters, which compares it with the total row count to pick the
       // processing status.
@@ -459,6 +461,10 @@ namespace DorisLocalDb
               var dbDc = new DeathCertificateEntity(dcFlat);
               // Numbered from 1 in file order, as the CSV import does, so Process finds them by Id.
               dbDc.Id = ++_loadedCertificates;
+              if (_dorisConfig.IsSupportedICDLanguage)
+              {
+                dbDc.Preprocessed = true;
+              }
               entities.Add(dbDc);
             }
           }
@@ -472,6 +478,7 @@ namespace DorisLocalDb
       }
       await SaveDorisDbInfoAsync().ConfigureAwait(false);
       SetDbParameters(OpeningStatusEnum.DbOpen);
+      RecordsInFileBeingImported = -1;
     }
 
     /// <summary>
@@ -515,17 +522,17 @@ namespace DorisLocalDb
             try
             {
               var fileNumber = Convert.ToInt32(match.Groups[1].Value);
-              fileName = fi.FullName.Replace(Regex.Match(fi.Name, "_[0-9]+").Value, $"_{fileNumber + 1}");
+              fileName = Path.Combine(fi.DirectoryName!, fi.Name.Replace(Regex.Match(fi.Name, "_[0-9]+").Value, $"_{fileNumber + 1}"));
             }
             catch
             {
               // Reached when N does not fit in an int. A GUID suffix then makes the name unique.
-              fileName = fi.FullName.Replace(extension, $"_{Guid.NewGuid()}{extension}");
+              fileName = Path.Combine(fi.DirectoryName!, fi.Name.Replace(extension, $"_{Guid.NewGuid()}{extension}"));
             }
           }
           else
           {
-            fileName = fi.FullName.Replace(extension, "_2" + extension);
+            fileName = Path.Combine(fi.DirectoryName!, fi.Name.Replace(extension, "_2" + extension));
           }
           fi = new FileInfo(fileName);
         }
@@ -553,9 +560,9 @@ namespace DorisLocalDb
         int pieces = _count / pieceSize + ((_count % pieceSize) > 0 ? 1 : 0);
         // Separate read and write contexts let the next batch be read while the previous one is
         // written on another thread, so no single context is used by two threads.
-        DeathCertificateContext readContext =
+        using DeathCertificateContext readContext =
           new DeathCertificateContext(DorisDbFilesFolder!, _context.DbFileName);
-        DeathCertificateContext writeContext =
+        using DeathCertificateContext writeContext =
           new DeathCertificateContext(DorisDbFilesFolder!, _context.DbFileName);
         // The first batch is read before the loop. Each iteration writes batch i-1 while reading
         // batch i.
@@ -605,6 +612,7 @@ namespace DorisLocalDb
         _context.SaveChanges();
         
         // Reload the Db context to ensure we are not using this old Db context
+        _context.Dispose();
         this._context = new DeathCertificateContext(DorisDbFilesFolder!, _context.DbFileName);
         SetDbParameters(OpeningStatusEnum.DbOpen);
       }

@@ -1,4 +1,5 @@
 using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.ChangeTracking;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using System.Collections.Generic;
 using System.Text.Json;
@@ -57,7 +58,12 @@ public class DeathCertificateContext : DbContext
             .Property(p => p.ExtraFields)
             .HasConversion(
                 v => JsonSerializer.Serialize(v, new JsonSerializerOptions()),
-                v => JsonSerializer.Deserialize<Dictionary<string, string>>(v, new JsonSerializerOptions()));
+                v => JsonSerializer.Deserialize<Dictionary<string, string>>(v, new JsonSerializerOptions()),
+                // Compared and snapshotted by content, so an entry added or changed in place is saved.
+                new ValueComparer<Dictionary<string, string>>(
+                    (a, b) => JsonSerializer.Serialize(a, new JsonSerializerOptions()) == JsonSerializer.Serialize(b, new JsonSerializerOptions()),
+                    v => JsonSerializer.Serialize(v, new JsonSerializerOptions()).GetHashCode(),
+                    v => v == null ? null : new Dictionary<string, string>(v)));
 
         // Id is indexed but not unique: it is the supplier's record number, and the table key is
         // Internal_Id, so two suppliers may share an Id.
