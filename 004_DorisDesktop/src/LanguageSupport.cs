@@ -10,7 +10,7 @@ public class LanguageSupport
     {
         var languageSupport = new LanguageSupport();
         // GetProperty throws when a key is absent, so both top-level arrays are required.
-        var doc = JsonDocument.Parse(json);
+        using var doc = JsonDocument.Parse(json);
 
         var icdVersions = doc.RootElement.GetProperty("ICDLanguages");
         languageSupport.ICDLanguages = new Dictionary<string, List<string>>();

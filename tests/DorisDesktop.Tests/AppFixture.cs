@@ -59,3 +59,15 @@ public sealed class AppFixture : IDisposable
 
 [CollectionDefinition("app")]
 public class AppCollection : ICollectionFixture<AppFixture> { }
+
+internal static class ThreadPoolSetup
+{
+    // On a two-core machine the pool starts with two threads, which bUnit's blocking waits and
+    // the provider's blocking batch waits can hold at once; the other test assemblies share the cores.
+    [System.Runtime.CompilerServices.ModuleInitializer]
+    internal static void RaiseMinThreads()
+    {
+        ThreadPool.SetMinThreads(16, 16);
+        BunitContext.DefaultWaitTimeout = TimeSpan.FromSeconds(20);
+    }
+}

@@ -107,7 +107,7 @@ public class ComponentTests(AppFixture fixture)
     }
 
     [Fact]
-    public async Task DatasetFolderChangeIsStoredAndACancelledPickShowsTheError()
+    public async Task DatasetFolderChangeIsStoredAndACancelledPickKeepsIt()
     {
         using var ctx = fixture.Context(new DbDeathCertificateProvider(fixture.Config));
         var dialogs = ctx.Render<RadzenDialog>();
@@ -132,7 +132,7 @@ public class ComponentTests(AppFixture fixture)
             dialogs.FindAll("button").Single(b => b.TextContent.Contains("Yes")).Click();
             await cancelled;
             page.Render();
-            Assert.StartsWith("Problem changing the dataset folder", page.Find(".error").TextContent.Trim());
+            Assert.Empty(page.FindAll(".error"));
             Assert.Equal(folder, fixture.Config.DefaultDatasetFolder);
         }
         finally
@@ -173,6 +173,45 @@ public class ComponentTests(AppFixture fixture)
         Assert.Contains("Rejects:", info.Markup);
         Assert.Contains("Language used in text-to-code:", info.Markup);
         Assert.Matches(@"Coded textual phrases:.*?1", info.Markup.Replace("\n", " "));
+
+        // A text-to-code language the program does not know is named by its code.
+        provider.DbSummaryInfo!.LanguageUsedInPreprocessing = "xx";
+        Assert.Contains("(xx)", ctx.Render<DatabaseInfo>().Markup);
+    }
+
+    [Fact]
+    public async Task AFailedExportOrProcessShowsTheErrorAndEndsTheFooter()
+    {
+        var provider = await fixture.ProcessedDataset("failing");
+        using var ctx = fixture.Context(provider);
+        var dialogs = ctx.Render<RadzenDialog>();
+        var page = ctx.Render<DorisMain>();
+        var folder = Directory.CreateDirectory(Path.Combine(fixture.Root, "removed")).FullName;
+        CommunityToolkit.Maui.Storage.FolderPicker.Input = new StringReader(folder + "\n");
+        CommunityToolkit.Maui.Storage.FolderPicker.Output = TextWriter.Null;
+        try
+        {
+            // The folder goes away before the file is written.
+            var export = page.InvokeAsync(() => page.Instance.ExportToCsv());
+            dialogs.WaitForAssertion(() => Assert.Contains("Save location", dialogs.Markup));
+            Directory.Delete(folder);
+            dialogs.FindAll("button").Single(b => b.TextContent.Contains("OK")).Click();
+            await export;
+            page.Render();
+            Assert.StartsWith("Problem exporting the file", page.Find(".error").TextContent.Trim());
+            Assert.DoesNotContain("Exporting", page.Markup);
+        }
+        finally
+        {
+            CommunityToolkit.Maui.Storage.FolderPicker.Input = Console.In;
+            CommunityToolkit.Maui.Storage.FolderPicker.Output = Console.Out;
+        }
+
+        // Processing fails in the worker when no dataset is open.
+        provider.OpeningStatus = OpeningStatusEnum.NoDbOpen;
+        await page.InvokeAsync(() => page.Instance.Process());
+        page.Render();
+        Assert.StartsWith("Problem processing the dataset", page.Find(".error").TextContent.Trim());
     }
 
     [Fact]

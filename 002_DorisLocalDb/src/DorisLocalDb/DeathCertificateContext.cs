@@ -61,8 +61,8 @@ public class DeathCertificateContext : DbContext
                 v => JsonSerializer.Deserialize<Dictionary<string, string>>(v, new JsonSerializerOptions()),
                 // Compared and snapshotted by content, so an entry added or changed in place is saved.
                 new ValueComparer<Dictionary<string, string>>(
-                    (a, b) => JsonSerializer.Serialize(a, new JsonSerializerOptions()) == JsonSerializer.Serialize(b, new JsonSerializerOptions()),
-                    v => JsonSerializer.Serialize(v, new JsonSerializerOptions()).GetHashCode(),
+                    (a, b) => a == null ? b == null : b != null && a.Count == b.Count && !a.Except(b).Any(),
+                    v => v == null ? 0 : v.Count,
                     v => v == null ? null : new Dictionary<string, string>(v)));
 
         // Id is indexed but not unique: it is the supplier's record number, and the table key is

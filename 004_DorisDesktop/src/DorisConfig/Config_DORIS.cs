@@ -64,6 +64,8 @@ namespace DorisDesktop
         public Dictionary<string, AssetInfo> AssetDictionary = new Dictionary<string, AssetInfo>();
 
         private int Initializing = 0;
+        // Held by one InitializeICDResourcesAsync at a time.
+        private readonly SemaphoreSlim LoadLock = new SemaphoreSlim(1, 1);
         private LanguageSupport LanguageSupport;
 
 
@@ -268,16 +270,16 @@ namespace DorisDesktop
 
         public async Task<bool> InitializeICDResourcesAsync(Language language)
         {
-            SetICDAssets(language);
-            // This wait serializes loads: a second call polls every 200 ms until the running one
-            // finishes.
+            // This wait serializes loads: a second call waits until the running one finishes, and
+            // only then points the shared asset entries at its language and opens the log.
+            await LoadLock.WaitAsync();
             while (Initializing > 0)
             {
                 await Task.Delay(200);
                 // loop while another InitializeICDResourcesAsync is in progress
             }
 
-            using var initlog = new StreamWriter(System.IO.Path.Combine(Microsoft.Maui.Storage.FileSystem.Current.AppDataDirectory, "initlog.txt"));
+            StreamWriter initlog = null;
             try
             {
                 // After the wait above, Initializing is normally 0, so this branch raises
@@ -295,9 +297,10 @@ namespace DorisDesktop
                     }
 
 
-                // The counter is a plain int with no locking; concurrent callers may pass the wait
-                // at the same time.
+                // Only the call holding LoadLock gets here, so the counter is never raised twice.
                 Initializing++;
+                SetICDAssets(language);
+                initlog = new StreamWriter(System.IO.Path.Combine(Microsoft.Maui.Storage.FileSystem.Current.AppDataDirectory, "initlog.txt"));
 
                 // Assets must be on disk before the ontology and index files are opened below.
                 await ReadAssets(initlog).ConfigureAwait(false);
@@ -348,7 +351,9 @@ namespace DorisDesktop
                 initlog.WriteLine("Loaded MMS Index " + _mmsIndex.TheLanguage.LanguageName);
                 initlog.Flush();
 
-                _textToCodeConverter = new TextToCodeConverter(_mmsIndex);
+                // A load of another language than the current one (the English fallback of a
+                // release without it) leaves text-to-code empty.
+                _textToCodeConverter = language == TheLanguage ? new TextToCodeConverter(_mmsIndex) : new TextToCodeConverter();
                 initlog.WriteLine("Text to code converter initialized");
                 initlog.Flush();
                 TheDorisEngine = new DorisRuleEngine.DorisEngine(
@@ -362,7 +367,7 @@ namespace DorisDesktop
 
                 initlog.WriteLine("created DORIS Engine object");
                 initlog.Flush();
-                // The log is closed on success; the using declaration disposes it on other paths.
+                // The log is closed on success; the finally block disposes it on other paths.
                 initlog.Close();
                 return true;
             }
@@ -370,24 +375,25 @@ namespace DorisDesktop
             catch (Exception ex)
             {
 
-                initlog.WriteLine("Error:" + ex.Message);
-                initlog.Flush();
+                initlog?.WriteLine("Error:" + ex.Message);
+                initlog?.Flush();
             }
             finally
             {
-                // Only the call that brings the counter back to zero raises OnInitialized.
+                initlog?.Dispose();
+                // Only the call that brings the counter back to zero raises OnInitialized, after
+                // Initialized is set so its handlers see it.
                 Initializing--;
                 if (Initializing == 0)  
                 {
-                    OnInitialized?.Invoke(this, new EventArgs());
                     Initialized = true;
+                    OnInitialized?.Invoke(this, new EventArgs());
                 }                
 
-
+                LoadLock.Release();
             }
-            // This is also reached after a caught exception, so true does not guarantee a
-            // successful load.
-            return true;
+            // Reached only after a caught exception: the load failed.
+            return false;
         }
 
 
@@ -513,6 +519,11 @@ namespace DorisDesktop
                 // separately; the saved name is fileInfo.Name.
                 string folder = fileInfo.Url.Substring(0, fileInfo.Url.Length - filename.Length);
                 await HttpHelper.GetWebFileToLocalFolderAsync(folder, Microsoft.Maui.Storage.FileSystem.Current.AppDataDirectory, fileInfo.Name);
+                // A downloaded zip is extracted like a packaged one.
+                if (fileInfo.Name.EndsWith(".zip"))
+                {
+                    Unzip(System.IO.Path.Combine(Microsoft.Maui.Storage.FileSystem.Current.AppDataDirectory, fileInfo.Name), true, Microsoft.Maui.Storage.FileSystem.Current.AppDataDirectory);
+                }
             }
 
 

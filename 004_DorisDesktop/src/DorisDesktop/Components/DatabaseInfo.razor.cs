@@ -95,7 +95,8 @@ namespace DorisDesktop.Components
             Language languageUsedInPreprocessing = Language.GetLanguage(DbDCProvider.DbSummaryInfo.LanguageUsedInPreprocessing);
             // Only a language in the configured ICD language list shows the text-to-code
             // statistics; any other language gets a note naming it instead. Language.GetLanguage
-            // on the preprocessing value feeds both branches, so its LanguageName is read in each.
+            // on the preprocessing value feeds both branches; a code it does not know is named as
+            // stored.
             if (TheDorisConfig.SupportedICDLanguages.Contains(languageUsedInPreprocessing))
             {
                 // Sequence numbers in this branch continue from the row above (0) and leave 11 to
@@ -129,7 +130,7 @@ namespace DorisDesktop.Components
                 card.AddAttribute(12, "class", NoteClass);
                 card.AddContent(13, L("DORIS_UI_TextualFieldsNotCodedMessage"));
                 card.AddContent(14, " (");
-                card.AddContent(15, languageUsedInPreprocessing.LanguageName);
+                card.AddContent(15, languageUsedInPreprocessing?.LanguageName ?? DbDCProvider.DbSummaryInfo.LanguageUsedInPreprocessing);
                 card.AddContent(16, ")");
                 card.CloseElement();
             }

@@ -85,7 +85,7 @@ namespace DorisDesktop.Components
             // Sex is left untouched only when the form holds -1 and the stored value parses to
             // null. In every other case, including -1 against a parsable stored value, the form
             // value is written.
-            if (sexValue == AdministrativeData.ParseSex(dcf.Sex) && AdministrativeData.ParseSex(dcf.Sex) == null && sexValue == -1)
+            if (AdministrativeData.ParseSex(dcf.Sex) == null && sexValue == -1)
             {
             }
             else
@@ -472,6 +472,10 @@ namespace DorisDesktop.Components
         public async Task Process()
         {
             this.IsProcessing = true;
+            // Preprocessing, the conversion and Compile need the configuration to be fully loaded,
+            // so the method waits for it first. Without this wait, Process called during startup
+            // would run against an uninitialized engine.
+            await CheckAndWaitForDorisConfigInitialization();
             DeathCertificateEntity dcf = Utils.DeepClone(TheDeathCertificateEntity);
             UpdateFlat(dcf);
             UpdatePreprocessing(dcf);
@@ -480,10 +484,6 @@ namespace DorisDesktop.Components
             this.AddFromProcessedIfEmpty(dcf);
             DeathCertificateStandard dcs = DeathCertificateFlat.FromDeathCertificateFlat(dcf, TheDorisConfig.TheDorisEngine.EngineSupport);
 
-            // Compile needs the configuration to be fully loaded, so the method waits for it
-            // first. Without this wait, Process called during startup would run against an
-            // uninitialized engine.
-            await CheckAndWaitForDorisConfigInitialization();
             TheDorisConfig.TheDorisEngine.Compile(dcs, true, false, true, null, true);
 
             dcf.UpdateComputedValues(dcs);

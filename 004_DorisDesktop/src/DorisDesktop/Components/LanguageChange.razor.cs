@@ -7,7 +7,7 @@ using Radzen;
 namespace DorisDesktop.Components
 
 {
-    public partial class LanguageChange
+    public partial class LanguageChange : IDisposable
     {
         [Parameter]
         public EventCallback<OCT.Base.Language> OnLanguageSelected { get; set; }
@@ -22,17 +22,26 @@ namespace DorisDesktop.Components
 
         public bool? LanguageChanging { get; set; }
 
+        private EventHandler languageInitializedHandler;
+
         protected override void OnInitialized()
         {
             // The handler is the only place that sets LanguageChanging to false, which shows the
             // completion message; InvokeAsync is needed because the event may fire off the
             // renderer's thread.
-            TheDorisConfig.OnLanguageInitialized += (obj, args) =>
+            languageInitializedHandler = (obj, args) =>
             {
                 LanguageChanging = false;
 
                 InvokeAsync(() => { StateHasChanged(); });
             };
+            TheDorisConfig.OnLanguageInitialized += languageInitializedHandler;
+        }
+
+        // The config outlives the dialog, so its handler is removed when the dialog closes.
+        public void Dispose()
+        {
+            TheDorisConfig.OnLanguageInitialized -= languageInitializedHandler;
         }
 
         public string L(string text)

@@ -63,7 +63,6 @@ namespace DorisDesktop.Pages
             ("SurgeryWasPerformed", "Surgery Was Performed"),
             ("SurgeryReason", "Surgery Reason"),
             ("AutopsyWasRequested", "Autopsy Was Requested"),
-            ("AutopsyWasRequested", "Autopsy Was Requested"),
             ("AutopsyFindings", "Autopsy Findings"),
             ("MannerOfDeath", "Manner Of Death"),
             ("MannerOfDeathDateOfExternalCauseOrPoisoning", "Manner Of Death Date Of External Cause Or Poisoning"),
@@ -76,7 +75,6 @@ namespace DorisDesktop.Pages
             ("FetalOrInfantDeathPregnancyWeeks", "Fetal Or Infant Death Pregnancy Weeks"),
             ("FetalOrInfantDeathAgeMother", "Fetal Or Infant Death Age Mother"),
             ("FetalOrInfantDeathPerinatalDescription", "Fetal Or Infant Death Perinatal Description"),
-            ("MannerOfDeath", "MannerOfDeath"),
             ("MaternalDeathWasPregnant", "MaternalDeathWasPregnant"),
             ("MaternalDeathTimeFromPregnancy", "MaternalDeathTimeFromPregnancy"),
             ("MaternalDeathPregnancyContribute", "MaternalDeathPregnancyContribute"),
@@ -379,6 +377,7 @@ namespace DorisDesktop.Pages
             {
                 FileTypes = customFileType,
             };
+            System.Timers.Timer timer = null;
             try
             {
                 Error = null;
@@ -403,7 +402,7 @@ namespace DorisDesktop.Pages
                     
                     // Every file that does not end in "json" goes the tabular way: the user must
                     // confirm the tabular import notes first.
-                    if(!result.FileName.EndsWith("json"))
+                    if(!result.FileName.EndsWith("json", StringComparison.OrdinalIgnoreCase))
                     {
                         var line1 = L("DORIS_UI_TabularImportMessage1");
                         var line2 = L("DORIS_UI_TabularImportMessage2");
@@ -456,8 +455,7 @@ namespace DorisDesktop.Pages
                         }
                     } while (fileNotSet);
 
-                    System.Timers.Timer timer;
-                    if (result.FileName.EndsWith("json"))
+                    if (result.FileName.EndsWith("json", StringComparison.OrdinalIgnoreCase))
                     {
                         // The timer re-renders every second so the footer's import progress
                         // follows the provider's counters while the import awaits.
@@ -478,7 +476,7 @@ namespace DorisDesktop.Pages
 
                         timer.Dispose();
                     }
-                    else if (result.FileName.EndsWith("xlsx"))
+                    else if (result.FileName.EndsWith("xlsx", StringComparison.OrdinalIgnoreCase))
                     {
                         // Excel input is first converted to CSV, and fn then points at the
                         // converted file, so one CSV import path handles both formats.
@@ -487,7 +485,7 @@ namespace DorisDesktop.Pages
 
                     // CSV and converted Excel files are imported with a comma separator under the
                     // name chosen in the dialog.
-                    if (!result.FileName.EndsWith("json"))
+                    if (!result.FileName.EndsWith("json", StringComparison.OrdinalIgnoreCase))
                     {
                         timer = TimerBasedRefresh(1000);
                         await DbDCProvider.ImportFromCSVAsync(fn, ",", fileName);
@@ -509,6 +507,7 @@ namespace DorisDesktop.Pages
             }
             catch (Exception ex)
             {
+                timer?.Dispose();
                 Error = L("DORIS_UI_ProblemImportingFile");
                 JSRuntime.InvokeVoidAsync("console.log", "file picker exception" + ex.Message);
                 // Any import failure leaves no dataset open, even if one was open before.
@@ -581,7 +580,21 @@ namespace DorisDesktop.Pages
                 StateHasChanged();
             });
             await Task.Delay(300);
-            await task1;
+            try
+            {
+                await task1;
+            }
+            catch (Exception ex)
+            {
+                timer.Dispose();
+                Error = L("DORIS_UI_ProblemProcessingDataset");
+                JSRuntime.InvokeVoidAsync("console.log", "exception" + ex.Message);
+                await InvokeAsync(() =>
+                {
+                    StateHasChanged();
+                });
+                return;
+            }
 
 
             // The timer stops before the final reload so the last render shows the processed data.
@@ -701,6 +714,7 @@ namespace DorisDesktop.Pages
             // An unprocessed dataset is exported only if the user confirms.
             if (await CheckProcessed())
             {
+                System.Timers.Timer timer = null;
                 try
                 {
                     var cancellationTokenSource = new CancellationTokenSource();
@@ -738,7 +752,7 @@ namespace DorisDesktop.Pages
                         
                         // The timer re-renders every second so the determinate progress bar
                         // follows RecordsInFileBeingExported.
-                        var timer = TimerBasedRefresh(1000);
+                        timer = TimerBasedRefresh(1000);
 
                         Exporting = true;
                         switch(fileFormat)
@@ -793,6 +807,9 @@ namespace DorisDesktop.Pages
                 }
                 catch (Exception ex)
                 {
+                    timer?.Dispose();
+                    Exporting = false;
+                    ExportingProgressBarMode = ProgressBarMode.Determinate;
                     Error = L("DORIS_UI_ProblemExportingFile");
                     JSRuntime.InvokeVoidAsync("console.log", "file picker exception" + ex.Message);
                 }
@@ -915,6 +932,9 @@ namespace DorisDesktop.Pages
                     var cancellationTokenSource = new CancellationTokenSource();
 
                     FolderPickerResult res = await FolderPicker.PickAsync(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), cancellationTokenSource.Token);
+                    // A cancelled pick gives no folder and leaves the dataset folder as it was.
+                    if (res.Folder == null)
+                        return;
                     TheDorisConfig.DefaultDatasetFolder = res.Folder.Path;
                     // Stored in MAUI Preferences under "defaultDatasetFolder" so the choice
                     // survives restarts.
@@ -1214,7 +1234,7 @@ namespace DorisDesktop.Pages
                 // available for those formats.
                 AddProgressBar(builder, 24, determinate ? DbDCProvider.RecordsInFileBeingExported * 100 / DbDCProvider.Count : 100, determinate, ExportingProgressBarMode);
                 builder.AddContent(25, "(");
-                builder.AddContent(26, DbDCProvider.ProcessedCertificates.ToString("N0", culture));
+                builder.AddContent(26, DbDCProvider.RecordsInFileBeingExported.ToString("N0", culture));
                 builder.AddContent(27, ")");
             }
 
