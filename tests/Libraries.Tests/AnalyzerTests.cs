@@ -39,6 +39,36 @@ public class AnalyzerTests : IDisposable
         Assert.DoesNotContain("qqtarget", tokens);
     }
 
+    [Theory]
+    [InlineData("de")] [InlineData("uz")] [InlineData("es")] [InlineData("fr")]
+    public async Task BroaderPresetAddsTheBroaderSynonyms(string lang)
+    {
+        var conf = MakeConf(lang);
+        File.WriteAllLines(Path.Combine(conf, "synonyms_broader.txt"), new[] { "zzbroad,qqwide" });
+        if (lang == "uz")
+        {
+            File.WriteAllLines(Path.Combine(conf, "uz_UZ.aff"), new[] { "SET UTF-8" });
+            File.WriteAllLines(Path.Combine(conf, "uz_UZ.dic"), new[] { "1", "kost" });
+        }
+        var repo = await Repo(lang);
+        Assert.Single(repo.Tokenize("zzbroad", "icdanalyzer"));
+        Assert.Equal(2, repo.Tokenize("zzbroad", "icdanalyzer-find-broader-alternatives").Count());
+    }
+
+    [Theory]
+    [InlineData("ar")] [InlineData("es")] [InlineData("cs")] [InlineData("fr")] [InlineData("ru")]
+    public async Task AnAnalyzerWithNoFilterGivesTheTokenizerOutput(string lang)
+    {
+        MakeConf(lang);
+        var repo = await Repo(lang);
+        ICDAnalyzer analyzer = lang switch
+        {
+            "ar" => new ICDAnalyzerAR(repo), "es" => new ICDAnalyzerES(repo), "cs" => new ICDAnalyzerCS(repo),
+            "fr" => new ICDAnalyzerFR(repo), _ => new ICDAnalyzerRU(repo),
+        };
+        Assert.Equal(new HashSet<string> { "Acute", "Fever" }, analyzer.Tokenize("Acute Fever"));
+    }
+
     [Fact]
     public async Task ChineseUsesJiebaResources()
     {

@@ -34,6 +34,13 @@ public class HttpHelperTests : IDisposable
         Assert.Equal("changed", File.ReadAllText(Path.Combine(Cache, "a.txt")));
 
         Assert.Equal(GetWebFileResult.DoesNotExist, await GetWebFileToLocalFolderAsync(server.Url, Cache, "missing.txt"));
+
+        // A whole address with a query string: the file's own folder and name are used.
+        var name = Path.GetFileName(_root) + ".txt";
+        File.WriteAllText(Path.Combine(Web, name), "whole");
+        Assert.Equal(GetWebFileResult.Success, await GetWebFileToLocalFolderAsync(server.Url + name + "?v=1"));
+        Assert.Equal("whole", File.ReadAllText(Path.Combine(Path.GetTempPath(), name)));
+        File.Delete(Path.Combine(Path.GetTempPath(), name));
     }
 
     [Fact]

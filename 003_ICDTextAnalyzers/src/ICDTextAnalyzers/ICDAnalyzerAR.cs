@@ -125,9 +125,9 @@ namespace ICDTextAnalyzers
             
 
 
-            // The tokenizer is the source, and result is the end of the chain, or null when no
-            // filter is enabled.
-            return new TokenStreamComponents(token_stream, result);
+            // The tokenizer is the source, and result is the end of the chain, or the tokenizer
+            // itself when no filter is enabled.
+            return new TokenStreamComponents(token_stream, result ?? token_stream);
         }
         /// <summary>
         /// Maps a preset name to a configured analyzer. The comparison is exact and case-sensitive;
@@ -160,7 +160,8 @@ namespace ICDTextAnalyzers
                     UseArabicNormalization = true
                 };
 
-            // Same as "icdanalyzer" without the hyphen synonyms and word splitting.
+            // Same as "icdanalyzer" without the hyphen synonyms and word splitting, with the
+            // broader synonyms added.
             if (name == "icdanalyzer-find-broader-alternatives")
                 return new ICDAnalyzerAR(aRep)
                 {
@@ -169,6 +170,7 @@ namespace ICDTextAnalyzers
                     UseStopWordsFilter = true,
                     UseArabicNormalization = true,
                     UseSynonymsWithoutHyphenFilter = true,
+                    UseSynonymBroader = true,
                     UseArabicStemmerFilter = true,
                 };
 

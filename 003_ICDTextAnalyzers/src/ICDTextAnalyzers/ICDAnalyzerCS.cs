@@ -119,7 +119,7 @@ namespace ICDTextAnalyzers
             }
 
 
-            return new TokenStreamComponents(token_stream, result);
+            return new TokenStreamComponents(token_stream, result ?? token_stream);
         }
         /// <summary>
         /// Exact, case-sensitive preset lookup; an unknown name throws ArgumentException.
@@ -149,7 +149,7 @@ namespace ICDTextAnalyzers
                     UseStopWordsFilter = true,
                 };
 
-            // Same filters as "icdanalyzer"; the broader synonym map is not enabled here.
+            // Same filters as "icdanalyzer", with the broader synonym map added.
             if (name == "icdanalyzer-find-broader-alternatives")
                 return new ICDAnalyzerCS(aRep)
                 {
@@ -159,6 +159,7 @@ namespace ICDTextAnalyzers
                     UseSynonymsWithHyphenFilter = true,
                     UseWordDelimeterFilter = true,
                     UseSynonymsWithoutHyphenFilter = true,
+                    UseSynonymBroader = true,
                     UseCzechStemmerFilter = true,
                     UseASCIIFoldingFilter = true
                 };

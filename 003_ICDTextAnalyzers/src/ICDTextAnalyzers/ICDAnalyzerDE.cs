@@ -120,7 +120,7 @@ namespace ICDTextAnalyzers
             }
 
 
-            return new TokenStreamComponents(token_stream, result);
+            return new TokenStreamComponents(token_stream, result ?? token_stream);
         }
         /// <summary>
         /// Exact, case-sensitive preset lookup; an unknown name throws.
@@ -149,7 +149,7 @@ namespace ICDTextAnalyzers
                         UseASCIIFoldingFilter = true
                     };
 
-            // Same filter set as "icdanalyzer"; it does not enable the broader synonym map.
+            // Same filter set as "icdanalyzer", with the broader synonym map added.
             if (name == "icdanalyzer-find-broader-alternatives")
                     return new ICDAnalyzerDE(aRep)
                     {
@@ -159,6 +159,7 @@ namespace ICDTextAnalyzers
                         UseSynonymsWithHyphenFilter = true,
                         UseWordDelimeterFilter = true,
                         UseSynonymsWithoutHyphenFilter = true,
+                        UseSynonymBroader = true,
                         UseGermanStemmerFilter = true,
                         UseASCIIFoldingFilter = true
                     };

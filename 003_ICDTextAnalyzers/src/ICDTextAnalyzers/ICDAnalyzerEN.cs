@@ -136,7 +136,7 @@ namespace ICDTextAnalyzers
             }
 
 
-            return new TokenStreamComponents(token_stream, result);
+            return new TokenStreamComponents(token_stream, result ?? token_stream);
         }
         /// <summary>
         /// Exact, case-sensitive preset lookup; names not listed throw ArgumentException.

@@ -120,7 +120,7 @@ namespace ICDTextAnalyzers
             }
 
 
-            return new TokenStreamComponents(token_stream, result);
+            return new TokenStreamComponents(token_stream, result ?? token_stream);
         }
         /// <summary>
         /// Exact, case-sensitive preset lookup; an unknown name throws.
@@ -150,7 +150,7 @@ namespace ICDTextAnalyzers
                         UseASCIIFoldingFilter = true
                     };
 
-            // Same filter set as "icdanalyzer"; the broader synonym map is not enabled.
+            // Same filter set as "icdanalyzer", with the broader synonym map added.
             if (name == "icdanalyzer-find-broader-alternatives")
                     return new ICDAnalyzerES(aRep)
                     {
@@ -160,6 +160,7 @@ namespace ICDTextAnalyzers
                         UseSynonymsWithHyphenFilter = true,
                         UseWordDelimeterFilter = true,
                         UseSynonymsWithoutHyphenFilter = true,
+                        UseSynonymBroader = true,
                         UseSpanishStemmerFilter = true,
                         UseASCIIFoldingFilter = true
                     };

@@ -137,7 +137,7 @@ public class ICDAnalyzerFR : ICDAnalyzer
             filter = new ASCIIFoldingFilter(filter ?? source);
         }
 
-        return new TokenStreamComponents(source, filter);
+        return new TokenStreamComponents(source, filter ?? source);
     }
 
     /// <summary>
@@ -182,6 +182,7 @@ public class ICDAnalyzerFR : ICDAnalyzer
                        UseSynonymsWithHyphenFilter = true,
                        UseWordDelimeterFilter = true,
                        UseSynonymsWithoutHyphenFilter = true,
+                       UseSynonymBroader = true,
                        UseFrenchStemmerFilter = true,
                        UseASCIIFoldingFilter = true
                    };

@@ -141,7 +141,7 @@ public class ICDAnalyzerPT : ICDAnalyzer
             filter = new ASCIIFoldingFilter(filter ?? source);
         }
 
-        return new TokenStreamComponents(source, filter);
+        return new TokenStreamComponents(source, filter ?? source);
     }
 
     /// <summary>
@@ -186,6 +186,7 @@ public class ICDAnalyzerPT : ICDAnalyzer
                        UseSynonymsWithHyphenFilter = true,
                        UseWordDelimeterFilter = true,
                        UseSynonymsWithoutHyphenFilter = true,
+                       UseSynonymBroader = true,
                        UsePortugueseStemmerFilter = true,
                        UseASCIIFoldingFilter = true
                    };

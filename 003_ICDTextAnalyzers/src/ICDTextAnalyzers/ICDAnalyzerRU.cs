@@ -133,7 +133,7 @@ public class ICDAnalyzerRU : ICDAnalyzer
             filter = new RussianLightStemFilter(filter ?? source);
         }
 
-        return new TokenStreamComponents(source, filter);
+        return new TokenStreamComponents(source, filter ?? source);
     }
 
     /// <summary>
@@ -176,6 +176,7 @@ public class ICDAnalyzerRU : ICDAnalyzer
                        UseSynonymsWithHyphenFilter = true,
                        UseWordDelimeterFilter = true,
                        UseSynonymsWithoutHyphenFilter = true,
+                       UseSynonymBroader = true,
                        UseRussianStemmerFilter = true
                    };
         }

@@ -145,7 +145,7 @@ public class ICDAnalyzerSK : ICDAnalyzer
             filter = new ASCIIFoldingFilter(filter ?? source);
         }
 
-        return new TokenStreamComponents(source, filter);
+        return new TokenStreamComponents(source, filter ?? source);
     }
 
     /// <summary>
@@ -189,6 +189,7 @@ public class ICDAnalyzerSK : ICDAnalyzer
                        UseSynonymsWithHyphenFilter = true,
                        UseWordDelimeterFilter = true,
                        UseSynonymsWithoutHyphenFilter = true,
+                       UseSynonymBroader = true,
                        UseSlovakStemmerFilter = true,
                        UseASCIIFoldingFilter = true
                    };

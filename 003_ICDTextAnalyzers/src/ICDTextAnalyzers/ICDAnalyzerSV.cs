@@ -131,7 +131,7 @@ public class ICDAnalyzerSV : ICDAnalyzer
         }
 
         // When no filter is enabled, filter is null and the tokenizer output is used as it is.
-        return new TokenStreamComponents(tokenizer, filter);
+        return new TokenStreamComponents(tokenizer, filter ?? tokenizer);
     }
 
     /// <summary>
@@ -167,7 +167,7 @@ public class ICDAnalyzerSV : ICDAnalyzer
                             UseASCIIFoldingFilter = true
                         };
 
-            // Has the same flags as "icdanalyzer". Broader and expand synonyms stay off here.
+            // Has the same flags as "icdanalyzer" and the broader synonyms; expand synonyms stay off here.
             case "icdanalyzer-find-broader-alternatives":
                 return
                     new ICDAnalyzerSV(aRep)
@@ -178,6 +178,7 @@ public class ICDAnalyzerSV : ICDAnalyzer
                             UseSynonymsWithHyphenFilter = true,
                             UseWordDelimeterFilter = true,
                             UseSynonymsWithoutHyphenFilter = true,
+                            UseSynonymBroader = true,
                             UseSwedishStemmerFilter = true,
                             UseASCIIFoldingFilter = true
                         };

@@ -124,7 +124,7 @@ public class ICDAnalyzerTR : ICDAnalyzer
             filter = new ASCIIFoldingFilter(filter ?? tokenizer);
         }
 
-        return new TokenStreamComponents(tokenizer, filter);
+        return new TokenStreamComponents(tokenizer, filter ?? tokenizer);
     }
 
     public static ICDAnalyzer GetAnalyzer(string name, AnalyzerResourcesRepository aRep)
@@ -156,7 +156,7 @@ public class ICDAnalyzerTR : ICDAnalyzer
                         UseStopWordsFilter = true
                     };
 
-            // Has the same flags as "icdanalyzer".
+            // Has the same flags as "icdanalyzer" and the broader synonyms.
             case "icdanalyzer-find-broader-alternatives":
                 return
                     new ICDAnalyzerTR(aRep)
@@ -167,6 +167,7 @@ public class ICDAnalyzerTR : ICDAnalyzer
                         UseSynonymsWithHyphenFilter = true,
                         UseWordDelimeterFilter = true,
                         UseSynonymsWithoutHyphenFilter = true,
+                        UseSynonymBroader = true,
                         UseTurkishStemmerFilter = true,
                         UseASCIIFoldingFilter = true
                     };

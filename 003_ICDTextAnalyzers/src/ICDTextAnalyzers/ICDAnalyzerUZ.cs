@@ -125,7 +125,7 @@ public class ICDAnalyzerUZ : ICDAnalyzer
             filter = new ASCIIFoldingFilter(filter ?? tokenizer);
         }
 
-        return new TokenStreamComponents(tokenizer, filter);
+        return new TokenStreamComponents(tokenizer, filter ?? tokenizer);
     }
 
     public static ICDAnalyzer GetAnalyzer(string name, AnalyzerResourcesRepository aRep)
@@ -157,7 +157,7 @@ public class ICDAnalyzerUZ : ICDAnalyzer
                         UseStopWordsFilter = true
                     };
 
-            // Same flags as "icdanalyzer".
+            // Same flags as "icdanalyzer" and the broader synonyms.
             case "icdanalyzer-find-broader-alternatives":
                 return
                     new ICDAnalyzerUZ(aRep)
@@ -168,6 +168,7 @@ public class ICDAnalyzerUZ : ICDAnalyzer
                         UseSynonymsWithHyphenFilter = true,
                         UseWordDelimeterFilter = true,
                         UseSynonymsWithoutHyphenFilter = true,
+                        UseSynonymBroader = true,
                         UseUzbekStemmerFilter = true,
                         UseASCIIFoldingFilter = true
                     };

@@ -52,7 +52,7 @@ public class ICDAnalyzerZH : ICDAnalyzer
             filter = new SynonymFilter(((TokenStream?)filter ?? tokenizer), _analyzerResourcesRepo.SynonymsNoHyphen, true);
         }
 
-        return new TokenStreamComponents(tokenizer, filter);
+        return new TokenStreamComponents(tokenizer, filter ?? tokenizer);
     }
     public static ICDAnalyzer GetAnalyzer(string name, AnalyzerResourcesRepository aRep)
     {

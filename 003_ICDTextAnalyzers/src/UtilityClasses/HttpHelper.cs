@@ -52,7 +52,7 @@ namespace UtilityClasses
         using (var request = new HttpRequestMessage(HttpMethod.Get, webFileUrl))
         {
           // Reads only the headers first, so the cache check can run before any body is fetched.
-          var response = await httpClient.SendAsync(request, HttpCompletionOption.ResponseHeadersRead).ConfigureAwait(false);
+          using var response = await httpClient.SendAsync(request, HttpCompletionOption.ResponseHeadersRead).ConfigureAwait(false);
 
           if (response.StatusCode == HttpStatusCode.OK)
           {
@@ -151,7 +151,9 @@ namespace UtilityClasses
     {
       Uri uri = new Uri(webFileUrl);
       string fileName = uri.LocalPath.Split('/').Last();
-      string webFolder = webFileUrl.Substring(0, webFileUrl.Length - fileName.Length);
+      // The folder is the escaped path up to its last segment, without a query string.
+      string webFolder = uri.GetLeftPart(UriPartial.Path);
+      webFolder = webFolder.Substring(0, webFolder.Length - uri.Segments.Last().Length);
       string localCacheFolder = Path.GetTempPath();
 
       return await GetWebFileToLocalFolderAsync(webFolder, localCacheFolder, fileName);

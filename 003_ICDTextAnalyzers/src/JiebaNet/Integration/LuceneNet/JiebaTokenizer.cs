@@ -41,6 +41,8 @@ namespace JiebaNet.Integration.LuceneNet
       if (this.tokens == null)
       {
         string text = this.m_input.ReadToEnd();
+        // End() reports the end of the whole input.
+        this.finalOffset = this.CorrectOffset(text.Length);
         if (_useSearchTokenizer)
         {
           // Search mode is chosen by the constructor flag; otherwise the segmenter's default mode
