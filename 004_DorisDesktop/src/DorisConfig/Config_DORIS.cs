@@ -271,7 +271,9 @@ namespace DorisDesktop
         public async Task<bool> InitializeICDResourcesAsync(Language language)
         {
             // This wait serializes loads: a second call waits until the running one finishes, and
-            // only then points the shared asset entries at its language and opens the log.
+            // only then points the shared asset entries at its language and opens the log. The
+            // config counts as not initialized from the call on, also while it waits.
+            Initialized = false;
             await LoadLock.WaitAsync();
             while (Initializing > 0)
             {
