@@ -521,11 +521,6 @@ namespace DorisDesktop
                 // separately; the saved name is fileInfo.Name.
                 string folder = fileInfo.Url.Substring(0, fileInfo.Url.Length - filename.Length);
                 await HttpHelper.GetWebFileToLocalFolderAsync(folder, Microsoft.Maui.Storage.FileSystem.Current.AppDataDirectory, fileInfo.Name);
-                // A downloaded zip is extracted like a packaged one.
-                if (fileInfo.Name.EndsWith(".zip"))
-                {
-                    Unzip(System.IO.Path.Combine(Microsoft.Maui.Storage.FileSystem.Current.AppDataDirectory, fileInfo.Name), true, Microsoft.Maui.Storage.FileSystem.Current.AppDataDirectory);
-                }
             }
 
 
