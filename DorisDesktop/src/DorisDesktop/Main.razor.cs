@@ -8,34 +8,34 @@ namespace DorisDesktop
 {
     public class Main : ComponentBase
     {
-        protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder builder)
+        protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
             // Sequence numbers must stay unique and constant per position for diffing to work.
             builder.OpenComponent<Router>(0);
             builder.AddComponentParameter(1, "AppAssembly", typeof(Main).Assembly);
             // Matched routes render in MainLayout unless the page names its own layout.
-            builder.AddAttribute(2, "Found", (RenderFragment<RouteData>)((routeData) => (RenderFragment)((RenderTreeBuilder builder0) => {
-                builder0.OpenComponent<RouteView>(3);
-                builder0.AddComponentParameter(4, "RouteData", routeData);
-                builder0.AddComponentParameter(5, "DefaultLayout", typeof(MainLayout));
-                builder0.CloseComponent();
+            builder.AddAttribute(2, "Found", (RenderFragment<RouteData>)((routeData) => (RenderFragment)((RenderTreeBuilder found) => {
+                found.OpenComponent<RouteView>(3);
+                found.AddComponentParameter(4, "RouteData", routeData);
+                found.AddComponentParameter(5, "DefaultLayout", typeof(MainLayout));
+                found.CloseComponent();
                 // Whitespace markup only; it keeps the rendered output matching the markup this
                 // tree mirrors.
-                builder0.AddMarkupContent(6, "\r\n        ");
+                found.AddMarkupContent(6, "\r\n        ");
                 // After each navigation focus moves to the first h1 on the new page.
-                builder0.OpenComponent<FocusOnNavigate>(7);
-                builder0.AddComponentParameter(8, "RouteData", routeData);
-                builder0.AddComponentParameter(9, "Selector", "h1");
-                builder0.CloseComponent();
+                found.OpenComponent<FocusOnNavigate>(7);
+                found.AddComponentParameter(8, "RouteData", routeData);
+                found.AddComponentParameter(9, "Selector", "h1");
+                found.CloseComponent();
             })));
             // Unmatched addresses still show the main layout with an alert message.
-            builder.AddAttribute(10, "NotFound", (RenderFragment)((builder1) => {
-                builder1.OpenComponent<LayoutView>(11);
-                builder1.AddComponentParameter(12, "Layout", typeof(MainLayout));
-                builder1.AddAttribute(13, "ChildContent", (RenderFragment)((builder2) => {
-                    builder2.AddMarkupContent(14, "<p role=\"alert\">Sorry, there\'s nothing at this address.</p>");
+            builder.AddAttribute(10, "NotFound", (RenderFragment)((notFound) => {
+                notFound.OpenComponent<LayoutView>(11);
+                notFound.AddComponentParameter(12, "Layout", typeof(MainLayout));
+                notFound.AddAttribute(13, "ChildContent", (RenderFragment)((content) => {
+                    content.AddMarkupContent(14, "<p role=\"alert\">Sorry, there\'s nothing at this address.</p>");
                 }));
-                builder1.CloseComponent();
+                notFound.CloseComponent();
             }));
             builder.CloseComponent();
         }

@@ -343,57 +343,57 @@ public class Line : ComponentBase
     /// Sequence numbers are fixed literals per source position, which Blazor's diffing relies on.
     /// Items produced in loops reuse the same numbers. New elements need new, stable numbers.
     /// </summary>
-    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
-        __builder.OpenComponent<RadzenLabel>(0);
-        __builder.AddComponentParameter(1, "Text", Text);
-        __builder.AddComponentParameter(2, "class", "w-100");
-        __builder.AddComponentParameter(3, "Style", "margin-right: 1rem; vertical-align: central;");
-        __builder.CloseComponent();
-        __builder.AddMarkupContent(4, "\r\n\r\n\r\n");
+        builder.OpenComponent<RadzenLabel>(0);
+        builder.AddComponentParameter(1, "Text", Text);
+        builder.AddComponentParameter(2, "class", "w-100");
+        builder.AddComponentParameter(3, "Style", "margin-right: 1rem; vertical-align: central;");
+        builder.CloseComponent();
+        builder.AddMarkupContent(4, "\r\n\r\n\r\n");
 
-        __builder.OpenElement(5, "div");
-        __builder.AddAttribute(6, "class", "w-100 d-flex justify-content-between");
-        __builder.OpenElement(7, "div");
-        __builder.AddAttribute(8, "class", "w-100 d-flex justify-content-between");
+        builder.OpenElement(5, "div");
+        builder.AddAttribute(6, "class", "w-100 d-flex justify-content-between");
+        builder.OpenElement(7, "div");
+        builder.AddAttribute(8, "class", "w-100 d-flex justify-content-between");
         if (_conditions != null && _conditions.Any())
         {
-            __builder.OpenElement(9, "div");
+            builder.OpenElement(9, "div");
             foreach (Condition cond in _conditions)
             {
-                __builder.OpenElement(10, "a");
-                __builder.AddAttribute(11, "class", cond == CondSelected ? "btn btn-outline-primary rz-m-1 active" : "btn btn-outline-primary rz-m-1");
-                __builder.AddAttribute(12, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => ConditionSelected(cond)));
-                __builder.AddAttribute(13, "title", cond.Text);
-                __builder.AddContent(14, cond.Code);
+                builder.OpenElement(10, "a");
+                builder.AddAttribute(11, "class", cond == CondSelected ? "btn btn-outline-primary rz-m-1 active" : "btn btn-outline-primary rz-m-1");
+                builder.AddAttribute(12, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => ConditionSelected(cond)));
+                builder.AddAttribute(13, "title", cond.Text);
+                builder.AddContent(14, cond.Code);
                 // An interval appears on each code's badge only when the codes disagree. A shared
                 // interval is shown once at the right instead.
                 if (cond.Interval != null && cond.Interval != "" && NotAllSameInterval())
                 {
-                    __builder.OpenElement(15, "span");
-                    __builder.AddContent(16, " (");
-                    __builder.AddContent(17, cond.Interval);
-                    __builder.AddContent(18, ")");
-                    __builder.CloseElement();
+                    builder.OpenElement(15, "span");
+                    builder.AddContent(16, " (");
+                    builder.AddContent(17, cond.Interval);
+                    builder.AddContent(18, ")");
+                    builder.CloseElement();
                 }
                 // The remove icon is omitted on read-only lines.
                 if (!IsSaveDisabled)
                 {
-                    __builder.OpenElement(19, "a");
-                    __builder.AddAttribute(20, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => RemoveItem(cond)));
-                    __builder.AddAttribute(21, "Style", "margin-left: 1rem; vertical-align: central;");
-                    __builder.OpenComponent<RadzenIcon>(22);
-                    __builder.AddComponentParameter(23, "Icon", "close");
-                    __builder.AddComponentParameter(24, "IconColor", "var(--rz-info)");
-                    __builder.CloseComponent();
-                    __builder.CloseElement();
+                    builder.OpenElement(19, "a");
+                    builder.AddAttribute(20, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => RemoveItem(cond)));
+                    builder.AddAttribute(21, "Style", "margin-left: 1rem; vertical-align: central;");
+                    builder.OpenComponent<RadzenIcon>(22);
+                    builder.AddComponentParameter(23, "Icon", "close");
+                    builder.AddComponentParameter(24, "IconColor", "var(--rz-info)");
+                    builder.CloseComponent();
+                    builder.CloseElement();
                 }
-                __builder.CloseElement();
+                builder.CloseElement();
             }
-            __builder.CloseElement();
+            builder.CloseElement();
         }
 
-        __builder.OpenElement(25, "div");
+        builder.OpenElement(25, "div");
         if (ShowProcessedData)
         {
             foreach (Condition c in ConditionsAuto)
@@ -405,151 +405,151 @@ public class Line : ComponentBase
                 // duration. Such entries are drawn green, and all others are drawn amber.
                 if (c.Interval == "GoodMatch")
                 {
-                    __builder.OpenElement(26, "div");
-                    __builder.AddAttribute(27, "class", "btn rz-m-1 " + (overridden ? "btn-secondary " : "btn-success"));
-                    __builder.AddAttribute(28, "style", overridden ? "text-decoration: line-through;" : "");
-                    __builder.AddAttribute(29, "title", overridden ? L("DORIS_UI_AutoCode_Overridden") : "");
-                    __builder.AddContent(30, c.Code);
-                    __builder.AddMarkupContent(31, "\r\n                            ");
-                    __builder.OpenElement(32, "span");
-                    __builder.AddContent(33, " (");
-                    __builder.AddContent(34, c.Interval);
-                    __builder.AddContent(35, ")");
-                    __builder.CloseElement();
-                    __builder.CloseElement();
+                    builder.OpenElement(26, "div");
+                    builder.AddAttribute(27, "class", "btn rz-m-1 " + (overridden ? "btn-secondary " : "btn-success"));
+                    builder.AddAttribute(28, "style", overridden ? "text-decoration: line-through;" : "");
+                    builder.AddAttribute(29, "title", overridden ? L("DORIS_UI_AutoCode_Overridden") : "");
+                    builder.AddContent(30, c.Code);
+                    builder.AddMarkupContent(31, "\r\n                            ");
+                    builder.OpenElement(32, "span");
+                    builder.AddContent(33, " (");
+                    builder.AddContent(34, c.Interval);
+                    builder.AddContent(35, ")");
+                    builder.CloseElement();
+                    builder.CloseElement();
                 }
                 if (c.Interval != "GoodMatch")
                 {
-                    __builder.OpenElement(36, "div");
-                    __builder.AddAttribute(37, "class", "btn rz-m-1 " + (overridden ? "btn-secondary " : "btn-warning"));
-                    __builder.AddAttribute(38, "style", overridden ? "text-decoration: line-through;" : "");
-                    __builder.AddAttribute(39, "title", overridden ? L("DORIS_UI_AutoCode_Overridden") : "");
-                    __builder.AddContent(40, c.Code);
+                    builder.OpenElement(36, "div");
+                    builder.AddAttribute(37, "class", "btn rz-m-1 " + (overridden ? "btn-secondary " : "btn-warning"));
+                    builder.AddAttribute(38, "style", overridden ? "text-decoration: line-through;" : "");
+                    builder.AddAttribute(39, "title", overridden ? L("DORIS_UI_AutoCode_Overridden") : "");
+                    builder.AddContent(40, c.Code);
                     if (c.Interval != null && c.Interval != "")
                     {
-                        __builder.OpenElement(41, "span");
-                        __builder.AddContent(42, " (");
-                        __builder.AddContent(43, c.Interval);
-                        __builder.AddContent(44, ")");
-                        __builder.CloseElement();
+                        builder.OpenElement(41, "span");
+                        builder.AddContent(42, " (");
+                        builder.AddContent(43, c.Interval);
+                        builder.AddContent(44, ")");
+                        builder.CloseElement();
                     }
-                    __builder.CloseElement();
+                    builder.CloseElement();
                 }
             }
         }
-        __builder.CloseElement();
-        __builder.CloseElement();
+        builder.CloseElement();
+        builder.CloseElement();
 
         // The shared interval is rendered only when all codes agree and the first interval is
         // non-null.
         if (AllSameInterval() && _conditions.First().Interval != null)
         {
-            __builder.OpenElement(45, "div");
-            __builder.AddAttribute(46, "class", "ml-auto");
+            builder.OpenElement(45, "div");
+            builder.AddAttribute(46, "class", "ml-auto");
             if (_conditions.First().Interval != null && _conditions.First().Interval != "")
             {
-                __builder.OpenElement(47, "span");
-                __builder.AddContent(48, "(");
-                __builder.AddContent(49, _conditions.First().Interval);
-                __builder.AddContent(50, ")");
-                __builder.CloseElement();
+                builder.OpenElement(47, "span");
+                builder.AddContent(48, "(");
+                builder.AddContent(49, _conditions.First().Interval);
+                builder.AddContent(50, ")");
+                builder.CloseElement();
             }
-            __builder.CloseElement();
+            builder.CloseElement();
         }
-        __builder.CloseElement();
-        __builder.AddMarkupContent(51, "\r\n\r\n");
+        builder.CloseElement();
+        builder.AddMarkupContent(51, "\r\n\r\n");
 
-        __builder.OpenElement(52, "div");
-        __builder.AddAttribute(53, "class", "d-flex w-100");
-        __builder.OpenComponent<RadzenTextBox>(54);
-        __builder.AddComponentParameter(55, "class", "flex-grow-1 me-2");
-        __builder.AddComponentParameter(56, "Placeholder", Placeholder);
-        __builder.AddComponentParameter(57, "onkeydown", new Action<KeyboardEventArgs>(HandleKeyDown));
+        builder.OpenElement(52, "div");
+        builder.AddAttribute(53, "class", "d-flex w-100");
+        builder.OpenComponent<RadzenTextBox>(54);
+        builder.AddComponentParameter(55, "class", "flex-grow-1 me-2");
+        builder.AddComponentParameter(56, "Placeholder", Placeholder);
+        builder.AddComponentParameter(57, "onkeydown", new Action<KeyboardEventArgs>(HandleKeyDown));
         // The typed text is taken as it is entered, so that Enter finds it. The change event that
         // the browser sends after Enter carries the text just added, so it only re-renders the box.
-        __builder.AddComponentParameter(57, "oninput", new Action<ChangeEventArgs>(e => currentInput = (string)e.Value));
-        __builder.AddComponentParameter(58, "Disabled", IsSaveDisabled);
-        __builder.AddComponentParameter(59, "Value", currentInput);
-        __builder.AddComponentParameter(60, "ValueChanged", EventCallback.Factory.Create<string>(this, StateHasChanged));
-        __builder.AddComponentParameter(61, "ValueExpression", (Expression<Func<string>>)(() => currentInput));
-        __builder.CloseComponent();
-        __builder.AddMarkupContent(62, "\r\n    ");
-        __builder.OpenComponent<RadzenButton>(63);
-        __builder.AddComponentParameter(64, "class", "flex-shrink-0");
-        __builder.AddComponentParameter(65, "ButtonStyle", ButtonStyle.Primary);
-        __builder.AddComponentParameter(66, "Text", L("Add"));
-        __builder.AddComponentParameter(67, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, AddButton));
-        __builder.AddComponentParameter(68, "Disabled", IsSaveDisabled);
-        __builder.CloseComponent();
-        __builder.CloseElement();
+        builder.AddComponentParameter(57, "oninput", new Action<ChangeEventArgs>(e => currentInput = (string)e.Value));
+        builder.AddComponentParameter(58, "Disabled", IsSaveDisabled);
+        builder.AddComponentParameter(59, "Value", currentInput);
+        builder.AddComponentParameter(60, "ValueChanged", EventCallback.Factory.Create<string>(this, StateHasChanged));
+        builder.AddComponentParameter(61, "ValueExpression", (Expression<Func<string>>)(() => currentInput));
+        builder.CloseComponent();
+        builder.AddMarkupContent(62, "\r\n    ");
+        builder.OpenComponent<RadzenButton>(63);
+        builder.AddComponentParameter(64, "class", "flex-shrink-0");
+        builder.AddComponentParameter(65, "ButtonStyle", ButtonStyle.Primary);
+        builder.AddComponentParameter(66, "Text", L("Add"));
+        builder.AddComponentParameter(67, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, AddButton));
+        builder.AddComponentParameter(68, "Disabled", IsSaveDisabled);
+        builder.CloseComponent();
+        builder.CloseElement();
 
         if (ErrorMessage != null && ErrorMessage != "")
         {
-            __builder.OpenElement(69, "div");
-            __builder.AddAttribute(70, "class", "w-100");
-            __builder.AddAttribute(71, "style", "background-color:#fdd;");
-            __builder.OpenComponent<RadzenLabel>(72);
-            __builder.AddComponentParameter(73, "Text", ErrorMessage);
-            __builder.AddComponentParameter(74, "Style", "margin: 1rem; vertical-align: central;");
-            __builder.CloseComponent();
-            __builder.CloseElement();
+            builder.OpenElement(69, "div");
+            builder.AddAttribute(70, "class", "w-100");
+            builder.AddAttribute(71, "style", "background-color:#fdd;");
+            builder.OpenComponent<RadzenLabel>(72);
+            builder.AddComponentParameter(73, "Text", ErrorMessage);
+            builder.AddComponentParameter(74, "Style", "margin: 1rem; vertical-align: central;");
+            builder.CloseComponent();
+            builder.CloseElement();
         }
 
-        __builder.OpenElement(75, "div");
-        __builder.AddAttribute(76, "style", "display: flex; justify-content: flex-end; flex-wrap: nowrap;");
-        __builder.AddAttribute(77, "class", "w-100");
+        builder.OpenElement(75, "div");
+        builder.AddAttribute(76, "style", "display: flex; justify-content: flex-end; flex-wrap: nowrap;");
+        builder.AddAttribute(77, "class", "w-100");
 
-        __builder.OpenElement(78, "div");
-        __builder.AddAttribute(79, "style", "width: 180px; margin-left: 1rem;");
-        __builder.OpenComponent<RadzenLabel>(80);
-        __builder.AddComponentParameter(81, "Text", L("DORIS_DC_IntervalValue"));
-        __builder.AddComponentParameter(82, "Component", "NumericIntervalVal");
-        __builder.AddComponentParameter(83, "Style", "margin-right: 1rem; vertical-align: central;");
-        __builder.CloseComponent();
-        __builder.AddMarkupContent(84, "\r\n        ");
-        __builder.OpenComponent<RadzenNumeric<int?>>(85);
-        __builder.AddComponentParameter(86, "InputAttributes", new Dictionary<string, object> { { "aria-label", "enter value" } });
-        __builder.AddComponentParameter(87, "TextAlign", TextAlign.Right);
-        __builder.AddComponentParameter(88, "class", "rz-ml-2 w-100");
-        __builder.AddComponentParameter(89, "Min", (decimal?)0m);
-        __builder.AddComponentParameter(90, "Disabled", IsSaveDisabled);
+        builder.OpenElement(78, "div");
+        builder.AddAttribute(79, "style", "width: 180px; margin-left: 1rem;");
+        builder.OpenComponent<RadzenLabel>(80);
+        builder.AddComponentParameter(81, "Text", L("DORIS_DC_IntervalValue"));
+        builder.AddComponentParameter(82, "Component", "NumericIntervalVal");
+        builder.AddComponentParameter(83, "Style", "margin-right: 1rem; vertical-align: central;");
+        builder.CloseComponent();
+        builder.AddMarkupContent(84, "\r\n        ");
+        builder.OpenComponent<RadzenNumeric<int?>>(85);
+        builder.AddComponentParameter(86, "InputAttributes", new Dictionary<string, object> { { "aria-label", "enter value" } });
+        builder.AddComponentParameter(87, "TextAlign", TextAlign.Right);
+        builder.AddComponentParameter(88, "class", "rz-ml-2 w-100");
+        builder.AddComponentParameter(89, "Min", (decimal?)0m);
+        builder.AddComponentParameter(90, "Disabled", IsSaveDisabled);
         // IntervalChanged reads IntervalVal and IntervalType. It therefore relies on the
         // ValueChanged binding having stored the new value before Change fires.
-        __builder.AddComponentParameter(91, "Change", EventCallback.Factory.Create<int?>(this, IntervalChanged));
-        __builder.AddComponentParameter(92, "ShowUpDown", false);
-        __builder.AddComponentParameter(93, "Placeholder", L("DORIS_DC_AdministrativeDataEstimatedAgeValue"));
-        __builder.AddComponentParameter(94, "Name", "NumericIntervalVal");
-        __builder.AddComponentParameter(95, "Value", IntervalVal);
-        __builder.AddComponentParameter(96, "ValueChanged", EventCallback.Factory.Create<int?>(this, value => IntervalVal = value));
-        __builder.AddComponentParameter(97, "ValueExpression", (Expression<Func<int?>>)(() => IntervalVal));
-        __builder.CloseComponent();
-        __builder.CloseElement();
-        __builder.AddMarkupContent(98, "\r\n    ");
+        builder.AddComponentParameter(91, "Change", EventCallback.Factory.Create<int?>(this, IntervalChanged));
+        builder.AddComponentParameter(92, "ShowUpDown", false);
+        builder.AddComponentParameter(93, "Placeholder", L("DORIS_DC_AdministrativeDataEstimatedAgeValue"));
+        builder.AddComponentParameter(94, "Name", "NumericIntervalVal");
+        builder.AddComponentParameter(95, "Value", IntervalVal);
+        builder.AddComponentParameter(96, "ValueChanged", EventCallback.Factory.Create<int?>(this, value => IntervalVal = value));
+        builder.AddComponentParameter(97, "ValueExpression", (Expression<Func<int?>>)(() => IntervalVal));
+        builder.CloseComponent();
+        builder.CloseElement();
+        builder.AddMarkupContent(98, "\r\n    ");
 
-        __builder.OpenElement(99, "div");
-        __builder.AddAttribute(100, "style", "width: 180px; margin-left: 1rem;");
-        __builder.OpenComponent<RadzenLabel>(101);
-        __builder.AddComponentParameter(102, "Text", L("DORIS_DC_IntervalType"));
-        __builder.AddComponentParameter(103, "Component", "DropDownIntervalType");
-        __builder.AddComponentParameter(104, "Style", "margin-right: 1rem; vertical-align: central;");
-        __builder.CloseComponent();
-        __builder.AddMarkupContent(105, "\r\n        ");
-        __builder.OpenComponent<RadzenDropDown<string>>(106);
-        __builder.AddComponentParameter(107, "class", "rz-ml-2 w-100");
+        builder.OpenElement(99, "div");
+        builder.AddAttribute(100, "style", "width: 180px; margin-left: 1rem;");
+        builder.OpenComponent<RadzenLabel>(101);
+        builder.AddComponentParameter(102, "Text", L("DORIS_DC_IntervalType"));
+        builder.AddComponentParameter(103, "Component", "DropDownIntervalType");
+        builder.AddComponentParameter(104, "Style", "margin-right: 1rem; vertical-align: central;");
+        builder.CloseComponent();
+        builder.AddMarkupContent(105, "\r\n        ");
+        builder.OpenComponent<RadzenDropDown<string>>(106);
+        builder.AddComponentParameter(107, "class", "rz-ml-2 w-100");
         // The dropdown offers the keys of durationList as values and shows their localised labels.
         // The "null" entry shows the text for an empty key.
-        __builder.AddComponentParameter(108, "Data", durationList.Select(kv => new { Value = kv.Key, Text = L(kv.Value) }));
-        __builder.AddComponentParameter(109, "TextProperty", "Text");
-        __builder.AddComponentParameter(110, "ValueProperty", "Value");
-        __builder.AddComponentParameter(111, "Change", EventCallback.Factory.Create<object>(this, IntervalChanged));
-        __builder.AddComponentParameter(112, "Disabled", IsSaveDisabled);
-        __builder.AddComponentParameter(113, "Name", "DropDownIntervalType");
-        __builder.AddComponentParameter(114, "Value", IntervalType);
-        __builder.AddComponentParameter(115, "ValueChanged", EventCallback.Factory.Create<string>(this, value => IntervalType = value));
-        __builder.AddComponentParameter(116, "ValueExpression", (Expression<Func<string>>)(() => IntervalType));
-        __builder.CloseComponent();
-        __builder.CloseElement();
+        builder.AddComponentParameter(108, "Data", durationList.Select(kv => new { Value = kv.Key, Text = L(kv.Value) }));
+        builder.AddComponentParameter(109, "TextProperty", "Text");
+        builder.AddComponentParameter(110, "ValueProperty", "Value");
+        builder.AddComponentParameter(111, "Change", EventCallback.Factory.Create<object>(this, IntervalChanged));
+        builder.AddComponentParameter(112, "Disabled", IsSaveDisabled);
+        builder.AddComponentParameter(113, "Name", "DropDownIntervalType");
+        builder.AddComponentParameter(114, "Value", IntervalType);
+        builder.AddComponentParameter(115, "ValueChanged", EventCallback.Factory.Create<string>(this, value => IntervalType = value));
+        builder.AddComponentParameter(116, "ValueExpression", (Expression<Func<string>>)(() => IntervalType));
+        builder.CloseComponent();
+        builder.CloseElement();
 
-        __builder.CloseElement();
+        builder.CloseElement();
     }
 }
