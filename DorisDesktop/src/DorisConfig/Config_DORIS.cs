@@ -447,8 +447,6 @@ namespace DorisDesktop
   
 
 
-        public bool IsUILanguageSupported => SupportedUILanguages.Contains(TheLanguage);
-
         public bool IsICDLanguageSupported => SupportedICDLanguages.Contains(TheLanguage);
 
 

@@ -19,8 +19,6 @@ using OCT.PostCoordination;
 using OCT.LinearizationsNS;
 using System.Text.RegularExpressions;
 using DorisLocalDb;
-using static System.Collections.Specialized.BitVector32;
-using static System.Net.Mime.MediaTypeNames;
 
 
 namespace DorisDesktop.Components
@@ -586,20 +584,20 @@ namespace DorisDesktop.Components
         }
 
         /// <summary>
-        /// Despite the parameter name, this takes a linearization URI and returns its code string,
-        /// or "" on empty input, error or exception.
+        /// Takes a linearization URI and returns its code string, or "" on empty input, error or
+        /// exception.
         /// </summary>
-        public string GetCode(string code)
+        public string GetCode(string linearizationUri)
         {
-            if (String.IsNullOrEmpty(code)) { return ""; }
+            if (String.IsNullOrEmpty(linearizationUri)) { return ""; }
             try
             {
-                string fixedcode = code;
-                if (fixedcode.Contains("mms/unspecified")) { fixedcode = fixedcode.Replace("mms/unspecified","unspecified"); }
-                if (fixedcode.Contains("http://id.who.int/icd/entity/")) { fixedcode = fixedcode.Replace("http://id.who.int/icd/entity/", "http://id.who.int/icd/release/11/mms/"); }
-                if (String.IsNullOrEmpty(fixedcode)) { fixedcode = code; }
+                string fixedUri = linearizationUri;
+                if (fixedUri.Contains("mms/unspecified")) { fixedUri = fixedUri.Replace("mms/unspecified","unspecified"); }
+                if (fixedUri.Contains("http://id.who.int/icd/entity/")) { fixedUri = fixedUri.Replace("http://id.who.int/icd/entity/", "http://id.who.int/icd/release/11/mms/"); }
+                if (String.IsNullOrEmpty(fixedUri)) { fixedUri = linearizationUri; }
 
-                PostcoordinationCodeSetResult pcset = PostcoordinationCodeSet.CreateFromLinUri(TheDorisConfig.MMS, fixedcode, true);
+                PostcoordinationCodeSetResult pcset = PostcoordinationCodeSet.CreateFromLinUri(TheDorisConfig.MMS, fixedUri, true);
 
                 if (pcset.Error) { return ""; }
                 else 

@@ -19,7 +19,7 @@ namespace DorisDesktop.Components
             {
                 // The code is parsed as a postcoordinated code set against the MMS linearization
                 // from the config.
-                PostcoordinationCodeSetResult cob = PostcoordinationCodeSet.CreateFromCode(TheDorisConfig.MMS as OCT.LinearizationsNS.ILinearization, code, true);
+                PostcoordinationCodeSetResult cob = PostcoordinationCodeSet.CreateFromCode(TheDorisConfig.MMS, code, true);
                 if (cob.Error) return ("");
                 else return (ICD11Helper.LinURIWithReleaseIdToLinURIWithoutReleaseId(cob.PCCS.GetTheURIString(true)));
             }

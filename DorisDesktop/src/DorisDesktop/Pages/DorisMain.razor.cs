@@ -149,7 +149,7 @@ namespace DorisDesktop.Pages
         {
             // The config events can be raised outside the renderer's context, so each handler goes
             // through InvokeAsync before calling StateHasChanged.
-            TheDorisConfig.OnInitializing += (args, obj) =>
+            TheDorisConfig.OnInitializing += (sender, args) =>
             {
                 InvokeAsync(() =>
                 {
@@ -157,7 +157,7 @@ namespace DorisDesktop.Pages
                 });
             };
 
-            TheDorisConfig.OnInitialized += (args, obj) =>
+            TheDorisConfig.OnInitialized += (sender, args) =>
             {
                 InvokeAsync(() =>
                 {
@@ -165,7 +165,7 @@ namespace DorisDesktop.Pages
                 });
             };
 
-            TheDorisConfig.OnLanguageInitialized += (args, obj) =>
+            TheDorisConfig.OnLanguageInitialized += (sender, args) =>
             {
                 InvokeAsync(() =>
                 {
@@ -568,7 +568,7 @@ namespace DorisDesktop.Pages
         {
             var timer = TimerBasedRefresh(1000);
 
-            var task1 = Task.Run(() =>
+            var processTask = Task.Run(() =>
             {
                 // forceReprocess is passed through to the provider; Process passes false and
                 // ForceReprocess passes true.
@@ -582,7 +582,7 @@ namespace DorisDesktop.Pages
             await Task.Delay(300);
             try
             {
-                await task1;
+                await processTask;
             }
             catch (Exception ex)
             {
@@ -708,8 +708,8 @@ namespace DorisDesktop.Pages
             // Target file extension. It equals the format except for ANACOD, which is written to a
             // .csv file.
             string fileFormatExtension = fileFormat; // same except for "anacod", which is exported as ".csv";
-            if(fileFormatExtension == "anacod")
-                fileFormatExtension = "csv";
+            if(fileFormatExtension == anacod)
+                fileFormatExtension = csv;
 
             // An unprocessed dataset is exported only if the user confirms.
             if (await CheckProcessed())
@@ -727,10 +727,9 @@ namespace DorisDesktop.Pages
                         string fileName;
                         do
                         {
-                            // The suggested name is the dataset file name minus its last 8
-                            // characters, the length of ".dorisdb". Example: "deaths.dorisdb"
-                            // gives "deaths".
-                            fileName = await TheDialogService.OpenAsync<FileNameDlg>("", new Dictionary<string, object>() { { "Extension", fileFormatExtension }, { "Folder", res.Folder.Path } , { "FileName", DbDCProvider.DorisDbFileName.Substring(0, DbDCProvider.DorisDbFileName.Length - 8 )} }, new DialogOptions() { Width = "50%", ShowClose = false, ShowTitle = false });
+                            // The suggested name is the dataset file name without ".dorisdb".
+                            // Example: "deaths.dorisdb" gives "deaths".
+                            fileName = await TheDialogService.OpenAsync<FileNameDlg>("", new Dictionary<string, object>() { { "Extension", fileFormatExtension }, { "Folder", res.Folder.Path } , { "FileName", DbDCProvider.DorisDbFileNameWOExtension} }, new DialogOptions() { Width = "50%", ShowClose = false, ShowTitle = false });
 
                             // A null name means the dialog was cancelled, so nothing is written.
                             if (fileName == null)
