@@ -211,7 +211,7 @@ namespace DorisLocalDb
         ProcessingStatus = ProcessingStatusEnum.UnProcessed;
         return;
       }
-      if (_processedCertificates < +_count)
+      if (_processedCertificates < _count)
       {
         ProcessingStatus = ProcessingStatusEnum.PartiallyProcessed;
         return;
@@ -584,8 +584,7 @@ namespace DorisLocalDb
           
           Task<List<DeathCertificateEntity>> processNewBatch = Task.Run(() =>
           {
-            var res = ProcessOneBatch(forceReprocess, readContext, skip, pieceSize);
-            return res;
+            return ProcessOneBatch(forceReprocess, readContext, skip, pieceSize);
           });
           processNewBatch.Wait();
           dces = processNewBatch.Result;

@@ -53,7 +53,7 @@ public class DeathCertificateEntity : DeathCertificateFlat
         foreach (System.Reflection.PropertyInfo p in typeof(DeathCertificateFlat).GetProperties())
         {
             object? v = p.GetValue(dcf);
-            if (v is string vAsString && string.IsNullOrWhiteSpace(vAsString) && vAsString != null)
+            if (v is string vAsString && string.IsNullOrWhiteSpace(vAsString))
             {
                 v = null;
                 BlankedFieldCount++;
@@ -71,7 +71,7 @@ public class DeathCertificateEntity : DeathCertificateFlat
     /// </summary>
     public void SetTextMatchHasIssuesField()
     {
-        var matchMatchPhrasesThatNeedExamination = new[] { "NoMatch", "FlexiMatch", "MatchHasAdditionalWords" };
+        var matchPhrasesThatNeedExamination = new[] { "NoMatch", "FlexiMatch", "MatchHasAdditionalWords" };
         var dcExtraDetails = new[] { ProcessedCauseOfDeathMatchLevelA, ProcessedCauseOfDeathMatchLevelB,
             ProcessedCauseOfDeathMatchLevelC, ProcessedCauseOfDeathMatchLevelD,
             ProcessedCauseOfDeathMatchLevelE, ProcessedCauseOfDeathMatchLevelPart2 };
@@ -79,13 +79,12 @@ public class DeathCertificateEntity : DeathCertificateFlat
         TextMatchHasIssues = false;
         foreach(string? detail in dcExtraDetails)
         {
-            if (detail != null && matchMatchPhrasesThatNeedExamination.Any(detail.Contains))
+            if (detail != null && matchPhrasesThatNeedExamination.Any(detail.Contains))
             {
                 TextMatchHasIssues = true;
                 return;
             }
         }
-        return;
     }
 
     /// <summary>

@@ -2,7 +2,6 @@ using Lucene.Net.Analysis.Synonym;
 using Lucene.Net.Util;
 using System;
 using System.Collections.Generic;
-using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 
 namespace ICDTextAnalyzers
@@ -63,7 +62,6 @@ namespace ICDTextAnalyzers
       return (charsRefInput, charsRefOutput);
     }
 
-    [SuppressMessage("Style", "IDE0060:Remove unused parameter", Justification = "<Pending>")]
     private static IEnumerable<(CharsRef input, CharsRef output)> GetExpanded(string newline, bool expanded)
     {
       var inputOutputArray = newline.Split(delim);

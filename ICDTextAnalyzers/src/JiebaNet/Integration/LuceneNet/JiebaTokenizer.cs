@@ -19,7 +19,7 @@ namespace JiebaNet.Integration.LuceneNet
     private int position = -1;
     private int finalOffset;
     private const int IO_BUFFER_SIZE = 4096;
-    private readonly CharacterUtils.CharacterBuffer ioBuffer = CharacterUtils.NewCharacterBuffer(4096);
+    private readonly CharacterUtils.CharacterBuffer ioBuffer = CharacterUtils.NewCharacterBuffer(IO_BUFFER_SIZE);
     private ICharTermAttribute termAtt;
     private IOffsetAttribute offsetAtt;
     private readonly bool _useSearchTokenizer;
@@ -47,11 +47,11 @@ namespace JiebaNet.Integration.LuceneNet
         {
           // Search mode is chosen by the constructor flag; otherwise the segmenter's default mode
           // is used.
-          this.tokens = this.segmenter.Tokenize(text, TokenizerMode.Search).ToList<JiebaNet.Segmenter.Token>();
+          this.tokens = this.segmenter.Tokenize(text, TokenizerMode.Search).ToList();
         }
         else
         {
-          this.tokens = this.segmenter.Tokenize(text).ToList<JiebaNet.Segmenter.Token>();
+          this.tokens = this.segmenter.Tokenize(text).ToList();
         }
       }
       return this.tokens;
