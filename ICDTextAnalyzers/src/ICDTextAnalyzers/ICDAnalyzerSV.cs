@@ -65,20 +65,20 @@ public class ICDAnalyzerSV : ICDAnalyzer
         {
             // The first enabled filter wraps the tokenizer and every later one wraps the current
             // chain, so `filter ?? tokenizer` always points at the innermost stream built so far.
-            filter = new LowerCaseFilter(LuceneVersion.LUCENE_48, (TokenStream?)filter ?? tokenizer);
+            filter = new LowerCaseFilter(LuceneVersion.LUCENE_48, filter ?? tokenizer);
         }
 
         if (UseStopWordsFilter)
         {
             // Runs after lowercasing, so the stop word set should hold lowercase entries to match.
-            filter = new StopFilter(LuceneVersion.LUCENE_48, (TokenStream?)filter ?? tokenizer, _analyzerResourcesRepo.StopWords);
+            filter = new StopFilter(LuceneVersion.LUCENE_48, filter ?? tokenizer, _analyzerResourcesRepo.StopWords);
         }
 
         if (UseSynonymsWithHyphenFilter)
         {
             // Hyphenated synonyms are applied before the word delimiter filter splits on hyphens,
             // because after the split the hyphenated form no longer exists to match.
-            filter = new SynonymFilter((TokenStream?) filter ?? tokenizer, _analyzerResourcesRepo.SynonymsHyphen, true);
+            filter = new SynonymFilter(filter ?? tokenizer, _analyzerResourcesRepo.SynonymsHyphen, true);
         }
 
         if (UseWordDelimeterFilter)
@@ -87,7 +87,7 @@ public class ICDAnalyzerSV : ICDAnalyzer
             // "19". Without the PRESERVE_ORIGINAL flag the unsplit token is dropped.
             filter = new WordDelimiterFilter(
                 LuceneVersion.LUCENE_48,
-                (TokenStream?)filter ?? tokenizer,
+                filter ?? tokenizer,
                 WordDelimiterFlags.GENERATE_WORD_PARTS
                 | WordDelimiterFlags.GENERATE_NUMBER_PARTS
                 | WordDelimiterFlags.SPLIT_ON_NUMERICS,
@@ -98,17 +98,17 @@ public class ICDAnalyzerSV : ICDAnalyzer
         {
             // This runs after the delimiter split, so these synonyms are matched against the word
             // parts.
-            filter = new SynonymFilter((TokenStream?) filter ?? tokenizer, _analyzerResourcesRepo.SynonymsNoHyphen, true);
+            filter = new SynonymFilter(filter ?? tokenizer, _analyzerResourcesRepo.SynonymsNoHyphen, true);
         }
 
         if (UseSynonymBroader)
         {
-            filter = new SynonymFilter((TokenStream?) filter ?? tokenizer, _analyzerResourcesRepo.SynonymsBroader, true);
+            filter = new SynonymFilter(filter ?? tokenizer, _analyzerResourcesRepo.SynonymsBroader, true);
         }
 
         if (UseSynonymExpand)
         {
-            filter = new SynonymFilter((TokenStream?) filter ?? tokenizer, _analyzerResourcesRepo.SynonymsExpand, true);
+            filter = new SynonymFilter(filter ?? tokenizer, _analyzerResourcesRepo.SynonymsExpand, true);
         }
 
         if (UseSwedishStemmerFilter)
@@ -117,7 +117,7 @@ public class ICDAnalyzerSV : ICDAnalyzer
             {
                 // Terms in the ignore set are marked as keywords, and the stemmer leaves marked
                 // tokens unchanged. This has to come right before stemming to have any effect.
-                filter = new SetKeywordMarkerFilter((TokenStream?) filter ?? tokenizer, _analyzerResourcesRepo.IgnoredFromStemmer);
+                filter = new SetKeywordMarkerFilter(filter ?? tokenizer, _analyzerResourcesRepo.IgnoredFromStemmer);
             }
 
             filter = new SwedishLightStemFilter(filter ?? tokenizer);

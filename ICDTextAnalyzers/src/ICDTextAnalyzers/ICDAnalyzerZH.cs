@@ -37,19 +37,19 @@ public class ICDAnalyzerZH : ICDAnalyzer
 
         if (UseLowerCaseFilter)
         {
-            filter = new LowerCaseFilter(LuceneVersion.LUCENE_48, (TokenStream?)filter ?? tokenizer);
+            filter = new LowerCaseFilter(LuceneVersion.LUCENE_48, filter ?? tokenizer);
         }
 
         if (UseStopWordsFilter)
         {
-            filter = new StopFilter(LuceneVersion.LUCENE_48, ((TokenStream?)filter ?? tokenizer), _analyzerResourcesRepo.StopWords);
+            filter = new StopFilter(LuceneVersion.LUCENE_48, filter ?? tokenizer, _analyzerResourcesRepo.StopWords);
         }
 
         if (UseSynonymsFilter)
         {
             // Uses the no-hyphen synonym set. The hyphen, broader and expand sets are never
             // applied for Chinese.
-            filter = new SynonymFilter(((TokenStream?)filter ?? tokenizer), _analyzerResourcesRepo.SynonymsNoHyphen, true);
+            filter = new SynonymFilter(filter ?? tokenizer, _analyzerResourcesRepo.SynonymsNoHyphen, true);
         }
 
         return new TokenStreamComponents(tokenizer, filter ?? tokenizer);
