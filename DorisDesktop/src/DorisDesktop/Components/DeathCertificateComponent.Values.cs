@@ -102,14 +102,6 @@ namespace DorisDesktop.Components
             {"Unknown", "DORIS_DC_General_Unknown"}
         };
 
-        /// <summary>
-        /// Upper bounds of the fetal or infant death numbers: hours survived within 24 hours,
-        /// birth weight in grams, completed weeks of pregnancy and the mother's age in years.
-        /// </summary>
-        public int maxHours = 24;
-        public int maxBirthWeight = 9999;
-        public int maxWeeksOrAge = 99;
-
         #endregion
     }
 }
