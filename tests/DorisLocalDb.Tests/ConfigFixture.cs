@@ -18,11 +18,12 @@ public sealed class ConfigFixture : IDisposable
         WaitInitialized();
     }
 
-    public void WaitInitialized()
+    public void WaitInitialized(DorisDesktop.DorisConfig? config = null)
     {
+        config ??= Config;
         var until = DateTime.Now.AddSeconds(60);
-        while (!(Config.Initialized && Config.LanguageInitialized) && DateTime.Now < until) Thread.Sleep(50);
-        Assert.True(Config.Initialized, "DorisConfig did not initialize");
+        while (!(config.Initialized && config.LanguageInitialized) && DateTime.Now < until) Thread.Sleep(50);
+        Assert.True(config.Initialized, "DorisConfig did not initialize");
     }
 
     public DbDeathCertificateProvider Provider() => new(Config);

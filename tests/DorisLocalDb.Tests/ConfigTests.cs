@@ -27,6 +27,18 @@ public class ConfigTests(ConfigFixture fixture)
     }
 
     [Fact]
+    public void StartInAUIOnlyLanguageLoadsEnglishICDData()
+    {
+        var config = new DorisDesktop.DorisConfig(Language.FR, "2024-01-21", "1.0.0", fixture.DatasetFolder);
+        fixture.WaitInitialized(config);
+        Assert.NotNull(config.TheDorisEngine);
+        Assert.Equal(Language.EN, config.MmsIndex.TheLanguage);
+        var dc = Certificate("Pneumonia");
+        config.TextToCodeConverter.AddCodeUsingTextualFields(dc, Language.FR);
+        Assert.Null(dc.Part1.A.TextToCode);
+    }
+
+    [Fact]
     public void LanguageSupportReadsVersionsAndLanguages()
     {
         var support = LanguageSupport.Deserialize("""{"ICDLanguages":[{"v1":["en","xx","~es"]}],"DorisDesktopLanguages":["fr","yy"]}""");

@@ -114,10 +114,11 @@ namespace DorisDesktop
 
 
             // Failures during ICD loading are swallowed here; the language resource stays usable
-            // even when classification loading fails.
+            // even when classification loading fails. A language without ICD data loads English,
+            // which leaves text-to-code empty.
             try
             {
-                await InitializeICDResourcesAsync(TheLanguage).ConfigureAwait(false);
+                await InitializeICDResourcesAsync(IsSupportedICDLanguage ? TheLanguage : Language.EN).ConfigureAwait(false);
             }
             catch { }
         }
